@@ -1,0 +1,23 @@
+namespace Garridor.Api.Core.Data
+{
+    /// <summary>
+    /// Values start at 1, so a default zero is not a defined gender.
+    /// </summary>
+    public enum Gender
+    {
+        Male = 1,
+        Female = 2,
+    };
+
+    public enum Race
+    {
+        U, C, M, N, O
+    };
+
+    public enum PatientState
+    {
+        None = 0,
+        Active = 1,
+        Inactive = 2,
+    }
+}
