@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using MeasurementData;
+
+namespace Tests
+{
+    /// <summary>
+    /// Writes measurement files for the tests through MeasurementFile's own write calls.
+    /// </summary>
+    public static class MesFile
+    {
+        public static string TempPath()
+        {
+            return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mes");
+        }
+
+        /// <summary>
+        /// Writes the blocks back to back, then fills in every header.
+        /// </summary>
+        public static string Write(params (int id, byte[] data)[] blocks)
+        {
+            string path = TempPath();
+            MeasurementFile file = new MeasurementFile();
+            file.CreateMeasurementFile(path, 1, 0);
+            List<MeasurementFile.Header> headers = new List<MeasurementFile.Header>();
+            foreach ((int id, byte[] data) in blocks)
+            {
+                MeasurementFile.Header header = file.GetNewHeader(id, 1);
+                file.BeginFileContents(header);
+                file.WriteFileContents(header, data, 0, data.Length);
+                headers.Add(header);
+            }
+            foreach (MeasurementFile.Header header in headers)
+                file.WriteFileHeader(header);
+            file.Close();
+            return path;
+        }
+
+        /// <summary>
+        /// Interleaves the channels frame by frame as little-endian 16-bit samples.
+        /// </summary>
+        public static byte[] Shorts(short[][] channels)
+        {
+            List<byte> bytes = new List<byte>();
+            for (int i = 0; i < channels[0].Length; i++)
+                foreach (short[] channel in channels)
+                    bytes.AddRange(BitConverter.GetBytes(channel[i]));
+            return bytes.ToArray();
+        }
+
+        /// <summary>
+        /// Interleaves the cuffs frame by frame as little-endian 32-bit samples.
+        /// </summary>
+        public static byte[] Ints(int[][] cuffs)
+        {
+            List<byte> bytes = new List<byte>();
+            for (int i = 0; i < cuffs[0].Length; i++)
+                foreach (int[] cuff in cuffs)
+                    bytes.AddRange(BitConverter.GetBytes(cuff[i]));
+            return bytes.ToArray();
+        }
+
+        /// <summary>
+        /// Twelve leads of n samples, each lead a differently scaled wave with negative values.
+        /// </summary>
+        public static short[][] Leads(int n)
+        {
+            short[][] leads = new short[12][];
+            for (int ch = 0; ch < 12; ch++)
+            {
+                leads[ch] = new short[n];
+                for (int i = 0; i < n; i++)
+                    leads[ch][i] = (short)((ch + 1) * 100 * Math.Sin(i / 7.0 + ch) + ch);
+            }
+            return leads;
+        }
+    }
+}
