@@ -30,22 +30,16 @@ namespace Tests
         }
 
         [Fact]
-        public void BPMeasurementLoadsEachCuffFromTheUnfilteredAndFilteredBlocks()
+        public void EachCuffLoadsFromTheUnfilteredAndFilteredBlocks()
         {
             BPMeasurement bp = new BPMeasurement(File.OpenRead(Abi4File()), BPMeasurement.Type.ABI4);
-
-            Assert.Equal(Unfiltered, bp.none_filtered_data.Select(b => b.data.Take(30).ToArray()));
-            Assert.All(bp.none_filtered_data, b => Assert.Equal(30, b.write));
-            Assert.Equal(Filtered, bp.filtered_data.Select(b => b.data));
-        }
-
-        [Fact]
-        public void ABIMeasurementLoadsEachCuffFromTheUnfilteredAndFilteredBlocks()
-        {
             ABIMeasurement abi = new ABIMeasurement(File.OpenRead(Abi4File()), ABIMeasurement.Type.ABI4);
 
+            Assert.Equal(Unfiltered, bp.none_filtered_data.Select(b => b.data.Take(30).ToArray()));
             Assert.Equal(Unfiltered, abi.none_filtered_data.Select(b => b.data.Take(30).ToArray()));
+            Assert.All(bp.none_filtered_data, b => Assert.Equal(30, b.write));
             Assert.All(abi.none_filtered_data, b => Assert.Equal(30, b.write));
+            Assert.Equal(Filtered, bp.filtered_data.Select(b => b.data));
             Assert.Equal(Filtered, abi.filtered_data.Select(b => b.data));
         }
 
