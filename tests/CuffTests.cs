@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using AbpiMdApp;
@@ -19,8 +20,8 @@ namespace Tests
         static string Abi4File()
         {
             return MesFile.Write(
-                (MeasurementFile.HEADER_ID_ABI4_DATA_UNFILTERED, MesFile.Ints(Unfiltered)),
-                (MeasurementFile.HEADER_ID_ABI4_DATA_FILTERED, MesFile.Ints(Filtered)),
+                (MeasurementFile.HEADER_ID_ABI4_DATA_UNFILTERED, MesFile.Frames(Unfiltered, BitConverter.GetBytes)),
+                (MeasurementFile.HEADER_ID_ABI4_DATA_FILTERED, MesFile.Frames(Filtered, BitConverter.GetBytes)),
                 (MeasurementFile.HEADER_ID_ABI4_RESULTS, new byte[16]));
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using EcgFilter;
 using MeasurementData;
@@ -12,7 +13,7 @@ namespace Tests
         public void TwelveLeadBlockLoadsAsLittleEndianSamplesInChannelOrder()
         {
             short[][] leads = MesFile.Leads(50);
-            string path = MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Shorts(leads)));
+            string path = MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Frames(leads, BitConverter.GetBytes)));
 
             ECGMeasurement ecg = new ECGMeasurement(path);
 
@@ -24,7 +25,7 @@ namespace Tests
         public void ApplyFilterReplacesTheDataWithTheFilterOutputForKnownFiltersOnly()
         {
             short[][] leads = MesFile.Leads(400);
-            string path = MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Shorts(leads)));
+            string path = MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Frames(leads, BitConverter.GetBytes)));
             (int filter, int[] coeff)[] filters =
             {
                 (25, ECGFilters.LOWPASS_COEF_25), (35, ECGFilters.LOWPASS_COEF_35), (45, ECGFilters.LOWPASS_COEF_45)
@@ -46,7 +47,7 @@ namespace Tests
         public void ApplyNonDestructiveFilterReturnsFilteredArraysAndKeepsTheData()
         {
             short[][] leads = MesFile.Leads(400);
-            ECGMeasurement ecg = new ECGMeasurement(MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Shorts(leads))));
+            ECGMeasurement ecg = new ECGMeasurement(MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Frames(leads, BitConverter.GetBytes))));
 
             Assert.Equal(ECGFilters.Filter(leads, 0, 400, ECGFilters.LOWPASS_COEF_35), ecg.ApplyNonDestructiveFilter(35));
             Assert.Null(ecg.ApplyNonDestructiveFilter(30));
@@ -85,7 +86,7 @@ namespace Tests
         public void EcgFilterToolWritesTheFilteredEcgBlock()
         {
             short[][] leads = MesFile.Leads(400);
-            string input = MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Shorts(leads)));
+            string input = MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Frames(leads, BitConverter.GetBytes)));
             string output = MesFile.TempPath();
 
             Assert.Equal(0, Program.Main(new[] { input, "25", output }));

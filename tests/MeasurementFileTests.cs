@@ -12,7 +12,7 @@ namespace Tests
         {
             string path = MesFile.Write(
                 (MeasurementFile.HEADER_ID_ECG12REST_DATA, new byte[24]),
-                (MeasurementFile.HEADER_ID_BP_RESULTS, MesFile.Shorts(new[] { new short[] { 1, -2, 300, -400 } })));
+                (MeasurementFile.HEADER_ID_BP_RESULTS, MesFile.Frames(new[] { new short[] { 1, -2, 300, -400 } }, BitConverter.GetBytes)));
 
             MeasurementFile file = new MeasurementFile();
             Assert.True(file.AnalyseMeasurementFile(path));

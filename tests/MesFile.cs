@@ -38,26 +38,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// Interleaves the channels frame by frame as little-endian 16-bit samples.
+        /// Interleaves the channels frame by frame, each sample as toBytes gives it.
         /// </summary>
-        public static byte[] Shorts(short[][] channels)
+        public static byte[] Frames<T>(T[][] channels, Func<T, byte[]> toBytes)
         {
             List<byte> bytes = new List<byte>();
             for (int i = 0; i < channels[0].Length; i++)
-                foreach (short[] channel in channels)
-                    bytes.AddRange(BitConverter.GetBytes(channel[i]));
-            return bytes.ToArray();
-        }
-
-        /// <summary>
-        /// Interleaves the cuffs frame by frame as little-endian 32-bit samples.
-        /// </summary>
-        public static byte[] Ints(int[][] cuffs)
-        {
-            List<byte> bytes = new List<byte>();
-            for (int i = 0; i < cuffs[0].Length; i++)
-                foreach (int[] cuff in cuffs)
-                    bytes.AddRange(BitConverter.GetBytes(cuff[i]));
+                foreach (T[] channel in channels)
+                    bytes.AddRange(toBytes(channel[i]));
             return bytes.ToArray();
         }
 
