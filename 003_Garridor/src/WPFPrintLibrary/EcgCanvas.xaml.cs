@@ -159,6 +159,41 @@ namespace WPFPrintLibrary
 			// SetCompanyName reaches them.
 			DataContext = this;
 		}
+
+		/// <summary>
+		/// Builds the whole sheet for a landscape page, as wide as printArea is tall: fills the
+		/// values, lays the sheet out, then draws the grid and, when fileData holds twelve leads,
+		/// the traces. The callers set the logo and the company name afterwards.
+		/// </summary>
+		public EcgCanvas(Rect printArea, string language, Garridor.Api.Core.Data.EcgMeasurement measurement, Patient patient, ApplicationUser user, WorkingGroup workingGroup, Stream fileData, MeasurementComment comment, double scaleX, double scaleY, double offsetX, double offsetY) : this()
+		{
+			PrintArea = printArea;
+			ScaleX = scaleX;
+			ScaleY = scaleY;
+			OffsetX = offsetX;
+			OffsetY = offsetY;
+			RenderTransform = new ScaleTransform(ScaleX, ScaleY);
+			Width = printArea.Height;
+			Height = printArea.Width;
+
+			MeasurementData.ECGMeasurement data = fileData != null ? new MeasurementData.ECGMeasurement(fileData) : null;
+			FillData(language, data, measurement, patient, user, workingGroup, comment);
+			NotifyPropertyChanged();
+
+			// The traces get the room below the texts.
+			Header.Width = Width;
+			Header.Measure(new Size(Width, double.PositiveInfinity));
+			SetTop(DataCanvas, Header.DesiredSize.Height);
+			DataCanvas.Width = Width;
+			DataCanvas.Height = Height - Header.DesiredSize.Height;
+
+			Remeasure();
+			DrawGrid(DataCanvas.Width, DataCanvas.Height);
+			if (data?.precisionData.data?.Length >= MeasurementData.ECGMeasurement.NumberOfChannels)
+			{
+				DrawEcgLines(data, measurement);
+			}
+		}
 		/// <summary>
 		/// Remeasure arranges with a width taken from PrintArea.Height and a height taken from
 		/// PrintArea.Width.
@@ -168,9 +203,9 @@ namespace WPFPrintLibrary
 
 		public event PropertyChangedEventHandler PropertyChanged;
 		/// <summary>
-		/// Only SetLogo and SetCompanyName call this. The plain property setters and FillData raise
-		/// no notification, so bindings see FillData's values only when they are first evaluated or
-		/// refreshed.
+		/// The plain property setters and FillData raise no notification, so bindings see FillData's
+		/// values only when they are first evaluated or refreshed: the sheet's constructor refreshes
+		/// all of them (an empty name) after FillData, SetLogo and SetCompanyName their own.
 		/// </summary>
 		private void NotifyPropertyChanged(string propertyName = "")
 		{
