@@ -4,7 +4,6 @@
  * NotifyIcon, shown while this element lives and disposed when the application's dispatcher shuts
  * down. Only the members the print service uses are here.
  */
-using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls.Primitives;
