@@ -29,8 +29,6 @@ using Application = System.Windows.Application;
 using Binding = System.Windows.Data.Binding;
 using MessageBox = System.Windows.MessageBox;
 using Environment = System.Environment;
-using WPFLocalizeExtension.Engine;
-using Hardcodet.Wpf.TaskbarNotification.Interop;
 
 namespace mTABLET_Print_Service
 {

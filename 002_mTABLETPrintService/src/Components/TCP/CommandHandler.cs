@@ -3,7 +3,7 @@ using mTABLET_Print_Service.Core;
 using mTABLET_Print_Service.Core.MessageObjects;
 using mTABLET_Print_Service.Core.TCP;
 using mTABLET_Print_Service.Extensions;
-using mTABLET_Print_Service.Extensions.Settings;
+using static mTABLET_Print_Service.Extensions.Settings;
 using Patagames.Pdf.Enums;
 using Patagames.Pdf.Net;
 using Garridor.Api.Core.Data;
