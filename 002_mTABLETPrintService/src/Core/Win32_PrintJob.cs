@@ -10,13 +10,9 @@ namespace mTABLET_Print_Service.Core
     {
         public Win32_PrintJob(ManagementBaseObject obj)
         {
-            Name = (string) obj["Name"];
-            Document = (string) obj["Document"];
             StatusMask = (uint?) obj["StatusMask"];
         }
 
-        public string Name { get; set; }
-        public string Document { get; set; }
         public uint? StatusMask { get; set; }
 
         /// <summary>
