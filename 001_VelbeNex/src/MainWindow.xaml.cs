@@ -4,7 +4,6 @@ using System.Windows;
 using AutoUpdaterDotNET;
 using Microsoft.VisualBasic.Devices;
 using System.Windows.Controls;
-using System.Windows.Shapes;
 using System.Reflection;
 using System.Diagnostics;
 using System.Threading.Tasks;
