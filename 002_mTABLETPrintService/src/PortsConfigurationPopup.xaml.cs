@@ -6,8 +6,8 @@ using System.Windows;
 namespace mTABLET_Print_Service
 {
     /// <summary>
-    /// Edits the three ports of the shared view model. Save puts them in use, stores them and
-    /// restarts both servers on them.
+    /// Edits the three ports of the shared view model, starting from the ports in use. Save puts
+    /// them in use, stores them and restarts both servers on them.
     /// </summary>
     public partial class PortsConfigurationPopup : Window
     {
@@ -16,6 +16,7 @@ namespace mTABLET_Print_Service
         public PortsConfigurationPopup(PortsConfigurationViewModel viewModel)
         {
             this.viewModel = viewModel;
+            viewModel.SetPortsConfiguration(PortsConfigurationViewModel.GetPortsConfiguration());
             DataContext = viewModel;
             InitializeComponent();
         }

@@ -193,6 +193,7 @@ namespace mTABLET_Print_Service.Components
             {
                 Thread.Sleep(100);
             }
+            KillSwitch.Reset();
 
             Log.Info("TCP server thread killed.");
 

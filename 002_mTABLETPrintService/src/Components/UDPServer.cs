@@ -99,6 +99,7 @@ namespace mTABLET_Print_Service.Components
                 {
                     Thread.Sleep(100);
                 }
+                KillSwitch.Reset();
 
                 this.ListenerThread = new Thread(new ThreadStart(Run));
             }

@@ -178,7 +178,8 @@ namespace WPFPrintLibrary
 
 			MeasurementData.ECGMeasurement data = fileData != null ? new MeasurementData.ECGMeasurement(fileData) : null;
 			FillData(language, data, measurement, patient, user, workingGroup, comment);
-			NotifyPropertyChanged();
+			// The header's bindings attach at the first layout pass and take FillData's values.
+			Remeasure();
 
 			// The traces get the room below the texts.
 			Header.Width = Width;
@@ -204,8 +205,9 @@ namespace WPFPrintLibrary
 		public event PropertyChangedEventHandler PropertyChanged;
 		/// <summary>
 		/// The plain property setters and FillData raise no notification, so bindings see FillData's
-		/// values only when they are first evaluated or refreshed: the sheet's constructor refreshes
-		/// all of them (an empty name) after FillData, SetLogo and SetCompanyName their own.
+		/// values only when they are first evaluated or refreshed. DataContext is set after
+		/// InitializeComponent, so the bindings wait for the first layout pass, which the sheet's
+		/// constructor runs after FillData; SetLogo and SetCompanyName refresh their own.
 		/// </summary>
 		private void NotifyPropertyChanged(string propertyName = "")
 		{
