@@ -1,7 +1,7 @@
 /*
  * Stand-in for AutoUpdater.NET, which no registry here serves: Start is the one member the launcher
  * calls, and it does the whole job before it returns. It reads the appcast at appCastUrl,
- *   <item><version>1.2.0.0</version><url>http://host/setup.exe</url></item>
+ *   <item><version>1.2.0.0</version><url>https://host/setup.exe</url></item>
  * (url may be relative to the appcast); when that version is newer than installedVersion it downloads
  * the file at url into a temporary folder named after the application and starts it, otherwise it
  * starts exePath. Any failure (no server, a bad appcast, no program at exePath) throws.

@@ -24,7 +24,7 @@ namespace VelbeNex
         {
             try 
             {
-                string xmlURL = "http://updates.example/software/update_mprintservice.xml";
+                string xmlURL = "https://updates.example/software/update_mprintservice.xml";
                 Version updateversion;
                 if (File.Exists(FilePath))
                 {
