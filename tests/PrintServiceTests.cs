@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnInvalidLineGetsOneInvalidFormatErrorReply()
+        public void AnInvalidLineGetsOneInvalidFormatErrorReplyAndAClosedConnectionIsReleased()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -42,6 +42,10 @@ namespace Tests
             Assert.Equal("EP0003", (string)reply["Data"]["ErrorCode"]);
             stream.ReadTimeout = 500;
             Assert.Throws<IOException>(() => reader.ReadLine());
+
+            client.Client.Shutdown(SocketShutdown.Send);
+            stream.ReadTimeout = 5000;
+            Assert.Null(reader.ReadLine());
 
             client.Close();
             handler.Dispose();
@@ -131,6 +135,8 @@ namespace Tests
             Assert.Equal("male", data.ToMeasurementData().PatientGender);
             data.Patient.Gender = Gender.Female;
             Assert.Equal("female", data.ToMeasurementData().PatientGender);
+            data.Patient = null;
+            Assert.Equal((null, ""), (data.ToMeasurementData().PatientId, data.ToMeasurementData().PatientGender));
         }
 
         [Fact]

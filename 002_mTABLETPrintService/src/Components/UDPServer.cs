@@ -101,7 +101,7 @@ namespace mTABLET_Print_Service.Components
                 }
                 KillSwitch.Reset();
 
-                this.ListenerThread = new Thread(new ThreadStart(Run));
+                this.ListenerThread = new Thread(PredefinedAddresses == null ? new ThreadStart(Run) : new ThreadStart(RunPredefinedIPList));
             }
             catch (Exception e)
             {
@@ -118,7 +118,7 @@ namespace mTABLET_Print_Service.Components
         public void Send(string Message, IPEndPoint ServerEndPoint)
         {
             Log.Info($"UDP Server responding to client at {new { IP = ServerEndPoint.Address.ToString(), Port = ServerEndPoint.Port }.ToJson()}");
-            UdpClient Client = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
+            using UdpClient Client = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
             Client.EnableBroadcast = false;
 
             byte[] data = Encoding.UTF8.GetBytes(Message + Environment.NewLine);

@@ -60,9 +60,9 @@ namespace mTABLET_Print_Service.Core
             ExtendedPrinterStatus = (ushort?) obj["ExtendedPrinterStatus"];
             Hidden = (bool?) obj["Hidden"];
             HorizontalResolution = (uint?) obj["HorizontalResolution"];
-            // These DateTime casts only succeed if the boxed value is already a DateTime; a DMTF
-            // datetime string from WMI would throw here.
-            InstallDate = (DateTime?) obj["InstallDate"];
+            // WMI gives datetimes as DMTF strings, which are converted here; a missing one stays
+            // null.
+            InstallDate = obj["InstallDate"] is string installDate ? ManagementDateTimeConverter.ToDateTime(installDate) : null;
             JobCountSinceLastReset = (uint?) obj["JobCountSinceLastReset"];
             KeepPrintedJobs = (bool?) obj["KeepPrintedJobs"];
             LanguagesSupported = (ushort[]) obj["LanguagesSupported"];
@@ -98,13 +98,13 @@ namespace mTABLET_Print_Service.Core
             Shared = (bool?) obj["Shared"];
             ShareName = (string) obj["ShareName"];
             SpoolEnabled = (bool?) obj["SpoolEnabled"];
-            StartTime = (DateTime?) obj["StartTime"];
+            StartTime = obj["StartTime"] is string startTime ? ManagementDateTimeConverter.ToDateTime(startTime) : null;
             Status = (string) obj["Status"];
             StatusInfo = (ushort?) obj["StatusInfo"];
             SystemCreationClassName = (string) obj["SystemCreationClassName"];
             SystemName = (string) obj["SystemName"];
-            TimeOfLastReset = (DateTime?) obj["TimeOfLastReset"];
-            UntilTime = (DateTime?) obj["UntilTime"];
+            TimeOfLastReset = obj["TimeOfLastReset"] is string timeOfLastReset ? ManagementDateTimeConverter.ToDateTime(timeOfLastReset) : null;
+            UntilTime = obj["UntilTime"] is string untilTime ? ManagementDateTimeConverter.ToDateTime(untilTime) : null;
             VerticalResolution = (uint?) obj["VerticalResolution"];
             WorkOffline = (bool?) obj["WorkOffline"];
 

@@ -269,15 +269,14 @@ namespace mTABLET_Print_Service.Components.TCP
                                     return;
                                 }
 
-                                PrintServer printServer =
-                                    new PrintServer(@"\\" + serverName);
-
-                                printQueue = printServer.GetPrintQueue(printer.PrinterName);
+                                using (PrintServer printServer =
+                                    new PrintServer(@"\\" + serverName))
+                                    printQueue = printServer.GetPrintQueue(printer.PrinterName);
                             }
                             else
                             {
-                                LocalPrintServer ls = new LocalPrintServer();
-                                printQueue = ls.GetPrintQueue(printer.PrinterName);
+                                using (LocalPrintServer ls = new LocalPrintServer())
+                                    printQueue = ls.GetPrintQueue(printer.PrinterName);
                             }
 
                             PrintDialog pd = new PrintDialog {PrintQueue = printQueue};
@@ -718,7 +717,7 @@ namespace mTABLET_Print_Service.Components.TCP
                             .OrderByDescending(o => o.TimeJobSubmitted)
                             .FirstOrDefault(x => x.Name.Equals(documentName, StringComparison.OrdinalIgnoreCase));
 
-                        if (pji == null && string.IsNullOrWhiteSpace(documentName))
+                        if (pji == null && !string.IsNullOrWhiteSpace(documentName))
                             pji = pq.GetPrintJobInfoCollection()
                                 .OrderByDescending(o => o.TimeJobSubmitted)
                                 .FirstOrDefault(x => x.Name.Contains(documentName));
@@ -730,6 +729,13 @@ namespace mTABLET_Print_Service.Components.TCP
                     }
 
                     Thread.Sleep(100);
+                }
+
+                if (pji == null)
+                {
+                    ShowWindowsNotification(
+                        $"Error tracking print job for document {documentName} client {handler.Client?.GetHashCode()}. Reason: Required document was NOT within current queue.");
+                    return;
                 }
 
                 bool trackPrintJobJobFinished = false;

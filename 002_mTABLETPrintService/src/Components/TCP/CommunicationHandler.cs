@@ -66,10 +66,12 @@ namespace mTABLET_Print_Service.Components.TCP {
 				}
 
 				try {
-					// Returns null when the peer closes the stream; null and blank lines are
-					// skipped rather than treated as requests.
+					// Returns null when the peer closes the stream, which ends the connection; blank
+					// lines are skipped rather than treated as requests.
 					String message = Reader.ReadLine();
-					if (!String.IsNullOrWhiteSpace(message)) {
+					if (message == null) {
+						Dispose();
+					} else if (!String.IsNullOrWhiteSpace(message)) {
 						Log.Info($"Message received from client {Client.GetHashCode()}");
 
 						try {
@@ -90,6 +92,9 @@ namespace mTABLET_Print_Service.Components.TCP {
 						Log.Error($"Socket for client {Client?.GetHashCode()} encountered an error. Reason: ", ex);
 						Dispose();
 					}
+				} catch (IOException ex) when (ex.InnerException is SocketException socketException && socketException.SocketErrorCode == SocketError.TimedOut) {
+					// The stream reports a read timeout as an IOException around the socket's; the
+					// loop keeps listening.
 				} catch (IOException ex) {
 					Log.Error($"Stream reader for client {Client?.GetHashCode()} encountered an error. Reason: ", ex);
 					// Dispose runs on the handler thread here; the wait loop below skips the

@@ -35,7 +35,7 @@ namespace mTABLET_Print_Service.Components.TCP {
 			pd.Print();
 		}
 
-		private unsafe void GeneratePage(object sender, PrintPageEventArgs e) {
+		private void GeneratePage(object sender, PrintPageEventArgs e) {
 			// Printing is driven from the constructor, so pData is already set here.
 			if (pData == null) { return; }
 
@@ -43,15 +43,15 @@ namespace mTABLET_Print_Service.Components.TCP {
 
 			if (Config.Debug.IsDebugEnabled) { Log.Debug($"Image Print Job {JobId} loading custom fonts."); }
 
-			// The font bytes are pinned only during AddMemoryFont; the collection is used later
-			// for drawing.
+			// The font bytes stay pinned while the collection draws with them, and are released
+			// after it at the end of the page.
+			GCHandle fontHandle;
 			using (Stream fontStream = Application.GetResourceStream(new Uri("pack://application:,,,/mTABLET Print Service;component/Resources/roboto-regular.ttf")).Stream) {
 				byte[] fontdata = new byte[fontStream.Length];
 				fontStream.Read(fontdata, 0, (int)fontStream.Length);
 				fontStream.Close();
-				fixed (byte* pFontData = fontdata) {
-					privateFontCollection.AddMemoryFont((System.IntPtr)pFontData, fontdata.Length);
-				}
+				fontHandle = GCHandle.Alloc(fontdata, GCHandleType.Pinned);
+				privateFontCollection.AddMemoryFont(fontHandle.AddrOfPinnedObject(), fontdata.Length);
 			}
 
 			if (Config.Debug.IsDebugEnabled) { Log.Debug($"Image Print Job {JobId} fixing margins. Default Page Size data is {e.PageSettings.PrintableArea.ToJson(true)}."); }
@@ -127,6 +127,13 @@ namespace mTABLET_Print_Service.Components.TCP {
 			e.Graphics.DrawString($"{this.pData.Patient?.LastName}, {this.pData.Patient?.FirstName}", valueFont, brush, thirdColumn, dateOffset);
 
 			e.Graphics.DrawString($"{this.pData.Comment?.CommentText}", valueFont, brush, firstColumn, commentOffset);
+
+			headerFont.Dispose();
+			valueFont.Dispose();
+			dateFont.Dispose();
+			sourceImage.Dispose();
+			privateFontCollection.Dispose();
+			fontHandle.Free();
 
 			Log.Info($"Image Print Job {JobId} successfully generated printing page. Passing to printer {pData?.PrinterName}.");
 		}

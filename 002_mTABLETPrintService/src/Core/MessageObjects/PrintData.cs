@@ -106,16 +106,15 @@ namespace mTABLET_Print_Service.Core.MessageObjects
         }
 
         /// <summary>
-        /// Patient.Id is read without a null check, so Patient must be set; the date defaults to
-        /// now.
+        /// Without a patient the patient's fields stay empty; the date defaults to now.
         /// </summary>
         public MeasurementData ToMeasurementData()
         {
             return new MeasurementData() {
                 MeasurementType = MeasurementType,
                 MeasurementDate = MeasurementDate ?? DateTime.Now,
-                PatientId = Patient.Id,
-                IdNumber = Patient.IdNumber,
+                PatientId = Patient?.Id,
+                IdNumber = Patient?.IdNumber,
                 PatientFirstName = Patient?.FirstName,
                 PatientLastName = Patient?.LastName,
                 PatientBirthDate = Patient?.Birthdate,

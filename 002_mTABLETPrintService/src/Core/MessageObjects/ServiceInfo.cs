@@ -18,10 +18,10 @@ namespace mTABLET_Print_Service.Core.MessageObjects
         public List<RequestData> SupportedRequests => SystemInfo.SupportedRequests;
         public int PrintersOnline => SystemInfo.UsefulPrinterList.Count;
         /// <summary>
-        /// Hashes the LINQ query object rather than the printer names, so the value is not stable
-        /// across calls.
+        /// Hashes the sorted printer names, so it stays the same while the printer list does (until
+        /// the service restarts, as string hashes differ between processes).
         /// </summary>
-        public string PrintersHash => SystemInfo.UsefulPrinterList.OrderBy(e => e.PrinterName)?.GetHashCode().ToString();
+        public string PrintersHash => string.Join("\n", SystemInfo.UsefulPrinterList.Select(e => e.PrinterName).OrderBy(e => e)).GetHashCode().ToString();
         public List<string> SupportedLanguages => SystemInfo.SupportedLanguages;
     }
 }
