@@ -22,6 +22,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ReloadingTakesTheNewBlocksSamples()
+        {
+            ECGMeasurement ecg = new ECGMeasurement(MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Frames(MesFile.Leads(12), BitConverter.GetBytes))));
+            short[][] leads = MesFile.Leads(12).Select(lead => lead.Select(v => (short)(v + 1)).ToArray()).ToArray();
+
+            ecg.LoadMeasurement(MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Frames(leads, BitConverter.GetBytes))));
+
+            Assert.Equal(12, ecg.precisionData.write);
+            Assert.Equal(leads, ecg.precisionData.data);
+        }
+
+        [Fact]
         public void ApplyFilterReplacesTheDataWithTheFilterOutputForKnownFiltersOnly()
         {
             short[][] leads = MesFile.Leads(400);
@@ -96,9 +108,11 @@ namespace Tests
         }
 
         [Fact]
-        public void EcgFilterToolExitsWithOneOnAWrongArgumentCount()
+        public void EcgFilterToolExitsWithOneOnAWrongArgumentCountOrAFileWithoutAnEcgBlock()
         {
             Assert.Equal(1, Program.Main(new[] { "in.mes", "25" }));
+            string input = MesFile.Write((MeasurementFile.HEADER_ID_BP_RESULTS, new byte[8]));
+            Assert.Equal(1, Program.Main(new[] { input, "25", MesFile.TempPath() }));
         }
     }
 }

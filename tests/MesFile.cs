@@ -16,23 +16,22 @@ namespace Tests
         }
 
         /// <summary>
-        /// Writes the blocks back to back, then fills in every header.
+        /// Writes the blocks back to back, as a recording does: each block's data in two chunks,
+        /// then its header.
         /// </summary>
         public static string Write(params (int id, byte[] data)[] blocks)
         {
             string path = TempPath();
             MeasurementFile file = new MeasurementFile();
             file.CreateMeasurementFile(path, 1, 0);
-            List<MeasurementFile.Header> headers = new List<MeasurementFile.Header>();
             foreach ((int id, byte[] data) in blocks)
             {
                 MeasurementFile.Header header = file.GetNewHeader(id, 1);
                 file.BeginFileContents(header);
-                file.WriteFileContents(header, data, 0, data.Length);
-                headers.Add(header);
-            }
-            foreach (MeasurementFile.Header header in headers)
+                file.WriteFileContents(header, data, 0, data.Length / 2);
+                file.WriteFileContents(header, data, data.Length / 2, data.Length - data.Length / 2);
                 file.WriteFileHeader(header);
+            }
             file.Close();
             return path;
         }

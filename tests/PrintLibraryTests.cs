@@ -15,7 +15,7 @@ namespace Tests
         }
 
         [Fact]
-        public void InterpolatedPositionIsLinearInsideAndClampsOutside()
+        public void InterpolatedPositionIsLinearInsideAndAcrossGapsAndClampsOutside()
         {
             var regions = new List<Resources.ScaleRegion>
             {
@@ -27,6 +27,9 @@ namespace Tests
             Assert.Equal(55, Resources.GetInterpolatedPosition(150, regions), 9);
             Assert.Equal(10, Resources.GetInterpolatedPosition(-5, regions));
             Assert.Equal(60, Resources.GetInterpolatedPosition(500, regions));
+
+            regions[1] = new Resources.ScaleRegion { ValueStart = 200, ValueEnd = 300, Start = 60, End = 70 };
+            Assert.Equal(55, Resources.GetInterpolatedPosition(150, regions), 9);
         }
     }
 }

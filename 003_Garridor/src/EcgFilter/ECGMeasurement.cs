@@ -72,8 +72,9 @@ namespace EcgFilter
 
         public ECGMeasurement(string filePath)
         {
-            // The file is opened with the default read/write access and never closed here.
-            LoadMeasurement(File.Open(filePath, FileMode.Open));
+            // The file is only read, and is closed once it is loaded.
+            using FileStream stream = File.OpenRead(filePath);
+            LoadMeasurement(stream);
         }
 
         /// <summary>
@@ -86,19 +87,23 @@ namespace EcgFilter
             // leaves that handle open.
             if (measurementFile.AnalyseMeasurementFile(filename))
             {
-                // This is null when the file has no 12-lead resting ECG header, and GetReadLimit
-                // then throws.
+                // This is null when the file has no 12-lead resting ECG header, and nothing is
+                // loaded then.
                 var header = measurementFile.FindHeaderID(MeasurementFile.HEADER_ID_ECG12REST_DATA);
+                if (header == null)
+                {
+                    return;
+                }
                 byte[] b = new byte[NumberOfChannels * 2];
 
                 int readLimit = GetReadLimit(header);
 
-                // data.Length is the channel count, always 12, so this compares channels to
-                // samples and rebuilds the storage on almost every load.
-                if (precisionData.data == null || precisionData.data.Length != readLimit)
+                // Storage of the same length is reused, and filling starts again at its start.
+                if (precisionData.data == null || precisionData.data[0].Length != readLimit)
                 {
                     precisionData.InitData(NumberOfChannels, readLimit);
                 }
+                precisionData.write = 0;
 
                 measurementFile.BeginReadMeasurementData(header);
                 while (precisionData.write < readLimit)
@@ -113,8 +118,6 @@ namespace EcgFilter
                             // after the cast.
                             precisionData.data[ch][precisionData.write] = (short)((b[j] & 0xFF) | (b[j + 1] & 0xFF) << 8);
                         }
-                        // If InitData was skipped, write keeps its old value and new frames are
-                        // added after the existing ones.
                         precisionData.write++;
 
                     }
@@ -139,14 +142,19 @@ namespace EcgFilter
             if (measurementFile.AnalyseMeasurementFile(filename))
             {
                 var header = measurementFile.FindHeaderID(MeasurementFile.HEADER_ID_ECG12REST_DATA);
+                if (header == null)
+                {
+                    return;
+                }
                 byte[] b = new byte[NumberOfChannels * 2];
 
                 int readLimit = GetReadLimit(header);
 
-                if (precisionData.data == null || precisionData.data.Length != readLimit)
+                if (precisionData.data == null || precisionData.data[0].Length != readLimit)
                 {
                     precisionData.InitData(NumberOfChannels, readLimit);
                 }
+                precisionData.write = 0;
 
                 measurementFile.BeginReadMeasurementData(header);
                 while (precisionData.write < readLimit)

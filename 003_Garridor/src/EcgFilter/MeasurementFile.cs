@@ -105,8 +105,8 @@ namespace EcgFilter
         }
 
         /// <summary>
-        /// Decodes size little-endian shorts into data. A short read is not detected, so any bytes
-        /// not read stay zero and the method still returns true.
+        /// Decodes size little-endian shorts into data. Returns false if fewer bytes came back, as
+        /// the byte overload does.
         /// </summary>
         public bool ReadMeasurementData(short[] data, int offset, int size)
         {
@@ -118,7 +118,10 @@ namespace EcgFilter
             try
             {
                 byte[] readData = new byte[size * sizeof(short)];
-                inStream.Read(readData, 0, size * sizeof(short));
+                if (inStream.Read(readData, 0, size * sizeof(short)) != size * sizeof(short))
+                {
+                    return false;
+                }
 
                 for (int i = 0, j = 0; i < size; j += 2, i++)
                 {
@@ -368,8 +371,9 @@ namespace EcgFilter
 
             try
             {
-                // Writing starts wherever the stream is currently placed, not at header.position.
+                // Writing starts at header.position, right after the previous block.
                 outStream = new BufferedStream(file, 1000);
+                outStream.Seek(header.position, SeekOrigin.Begin);
 
                 // --- fill space of GARRIDOR header with zeros
                 // WriteFileHeader writes all data
@@ -389,8 +393,8 @@ namespace EcgFilter
         }
 
         /// <summary>
-        /// Only the first call after BeginFileContents writes anything; it then clears the flag,
-        /// and later calls return true without writing.
+        /// Each call after BeginFileContents appends a chunk to the block, until WriteFileHeader
+        /// ends it.
         /// </summary>
         public bool WriteFileContents(Header header, byte[] data, int offset, int size)
         {
@@ -402,7 +406,6 @@ namespace EcgFilter
                     // --- Add to DataSize
                     header.dataSize += size;
                     outStream.Flush();
-                    writingFileContents = false;
                 }
                 catch (IOException)
                 {
@@ -425,8 +428,8 @@ namespace EcgFilter
         }
 
         /// <summary>
-        /// Always returns true, even when an IOException was swallowed. The writer is left open
-        /// because disposing it would close the file.
+        /// Ends the block that BeginFileContents started; returns false on an IOException. The
+        /// writer is left open because disposing it would close the file.
         /// </summary>
         public bool WriteFileHeader(Header header)
         {
@@ -451,12 +454,15 @@ namespace EcgFilter
                 fileHandle.Write(header.crc);
 
                 fileHandle.Write(Header.HEADER_END);
+                writingFileContents = false;
             }
             catch (FileNotFoundException)
             {
+                return false;
             }
             catch (IOException)
             {
+                return false;
             }
 
             return true;

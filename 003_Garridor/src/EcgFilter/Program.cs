@@ -18,6 +18,11 @@ namespace EcgFilter
 
             int filter = int.Parse(args[1]);
             ECGMeasurement measurement = new ECGMeasurement(args[0]);
+            if (measurement.precisionData.data == null)
+            {
+                Console.Error.WriteLine("No 12-lead ECG block in " + args[0]);
+                return 1;
+            }
             measurement.ApplyFilter(filter);
             new Writer().WriteDataToFile(measurement.precisionData.data, filter, args[2]);
             return 0;

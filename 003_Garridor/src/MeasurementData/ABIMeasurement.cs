@@ -310,8 +310,9 @@ namespace MeasurementData
                 intermBuffer.decimate = 0;
                 intermediate_buffer.Add(intermBuffer);
             }
-            // The FileStream is kept by measurementFile and is not closed on this path.
-            LoadMeasurement(new FileStream(filePath, FileMode.Open), MeasurementType); }
+            // The file is only read, and is closed once it is loaded.
+            using FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+            LoadMeasurement(stream, MeasurementType); }
 
         public void LoadMeasurement(Stream file, Type MeasurementType)
         {
@@ -367,8 +368,9 @@ namespace MeasurementData
                     }
                     bytesRead += incr;
                 }
+                // The buffer holds the block's samples, up to its size.
                 for (int i = 0; i < none_filtered_data.Count(); i++)
-                    bufNoneFiltered[i].available = bufNoneFiltered[i].size - bufNoneFiltered[i].write;
+                    bufNoneFiltered[i].available = Math.Min(dataSizePerChannel, bufNoneFiltered[i].size);
                 
                 // The next header is found from its stored position, so the rewind does not affect
                 // where reading starts.
@@ -380,11 +382,11 @@ namespace MeasurementData
 
                 dataSizePerChannel = (headerFiltered.dataSize / 4) / channelCount;
 
-                // Filtered buffers are sized exactly from this header. Insert pushes any older
-                // buffers to the back of the list rather than replacing them.
+                // Filtered buffers are sized exactly from this header and replace those of an
+                // earlier load.
                 for (int i = 0; i < channelCount; i++)
                     if (filtered_data.Count() > i)
-                        filtered_data.Insert(i, new StorageBuffer(dataSizePerChannel));
+                        filtered_data[i] = new StorageBuffer(dataSizePerChannel);
                     else
                         filtered_data.Add(new StorageBuffer(dataSizePerChannel));
 

@@ -274,7 +274,8 @@ namespace MeasurementData
                 intermediate_storage_buffer.decimate = 0;
                 intermediate_buffer.Add(intermediate_storage_buffer);
             }
-            LoadMeasurement(new FileStream(filePath, FileMode.Open), MeasurementType);
+            using FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+            LoadMeasurement(stream, MeasurementType);
         }
 
         public void LoadMeasurement(Stream file, Type MeasurementType)
@@ -326,7 +327,7 @@ namespace MeasurementData
                 int nfd;
                 for (nfd = 0; nfd < none_filtered_data.Count(); nfd++)
                 {
-                    none_filtered_copy[nfd].available = none_filtered_copy[nfd].size - none_filtered_copy[nfd].write;
+                    none_filtered_copy[nfd].available = Math.Min(max_data_packets, none_filtered_copy[nfd].size);
                 }
 
                 measurementFile.RewindMeasurementStream();
@@ -341,7 +342,7 @@ namespace MeasurementData
                 {
                     if (filtered_data.Count() > k)
                     {
-                        filtered_data.Insert(k, new StorageBuffer(max_data_packets));
+                        filtered_data[k] = new StorageBuffer(max_data_packets);
                     }
                     else
                     {

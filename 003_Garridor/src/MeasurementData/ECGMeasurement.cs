@@ -42,7 +42,8 @@ namespace MeasurementData
 
         public ECGMeasurement(String filePath)
         {
-            LoadMeasurement(new FileStream(filePath, FileMode.Open));
+            using FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+            LoadMeasurement(stream);
         }
 
         public void LoadMeasurement(String filename)
@@ -57,10 +58,11 @@ namespace MeasurementData
                 byte[] buf = new byte[NumberOfChannels * 2];
 
                 int max_data_packets = header.dataSize / 2 / NumberOfChannels;
-                if ((precisionData.data == null) || (precisionData.data.Length != max_data_packets))
+                if ((precisionData.data == null) || (precisionData.data[0].Length != max_data_packets))
                 {
                     precisionData.InitData(NumberOfChannels, max_data_packets);
                 }
+                precisionData.write = 0;
 
                 measurementFile.BeginReadMeasurementData(header);
                 while (precisionData.write < max_data_packets)
@@ -95,10 +97,11 @@ namespace MeasurementData
                 byte[] buf = new byte[NumberOfChannels * 2];
 
                 int max_data_packets = header.dataSize / 2 / NumberOfChannels;
-                if ((precisionData.data == null) || (precisionData.data.Length != max_data_packets))
+                if ((precisionData.data == null) || (precisionData.data[0].Length != max_data_packets))
                 {
                     precisionData.InitData(NumberOfChannels, max_data_packets);
                 }
+                precisionData.write = 0;
 
                 measurementFile.BeginReadMeasurementData(header);
                 while (precisionData.write < max_data_packets)

@@ -95,11 +95,12 @@ namespace MeasurementData
                 return false;
             try
             {
-                // Two bytes per Int16 sample, little-endian. The count returned by Read is not
-                // checked here.
+                // Two bytes per Int16 sample, little-endian. A partial read counts as failure, as
+                // in the byte overload.
                 byte[] b = new byte[size * 2];
 
-                inStream.Read(b, 0, size * 2);
+                if (inStream.Read(b, 0, size * 2) != size * 2)
+                    return false;
                 int dataOffset = 0, byteOffset = 0;
                 while (dataOffset < size)
                 {
@@ -291,6 +292,7 @@ namespace MeasurementData
                 // Writes a zeroed placeholder where the header goes. WriteFileHeader later seeks
                 // back and fills it in.
                 outStream = new BufferedStream(file, 1000);
+                outStream.Seek(header.position, SeekOrigin.Begin);
                 byte[] b = new byte[Header.HEADER_SIZE];
                 outStream.Write(b, 0, Header.HEADER_SIZE);
             }
@@ -308,9 +310,7 @@ namespace MeasurementData
                     outStream.Write(data, offset, size);
                     header.dataSize += size;
                     outStream.Flush();
-                    // Writing is allowed only once per BeginFileContents. Later calls do nothing
-                    // and still return true.
-                    writingFileContents = false;
+                    // Each call appends a chunk to the block until WriteFileHeader ends it.
                 }
                 catch (IOException) { return false; }
             }
@@ -344,9 +344,10 @@ namespace MeasurementData
                 fout.Write(temp);
                 fout.Write(header.crc);
                 fout.Write(Header.HEADER_END);
+                writingFileContents = false;
             }
-            catch (FileNotFoundException) { }
-            catch (IOException) { }
+            catch (FileNotFoundException) { return false; }
+            catch (IOException) { return false; }
             return true;
         }
     }

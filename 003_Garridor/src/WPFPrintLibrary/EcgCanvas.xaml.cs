@@ -37,7 +37,7 @@ namespace WPFPrintLibrary
 		public string ApplicationVersion
 		{
 			get { Version version = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
-				return string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.MajorRevision); }
+				return string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build); }
 		}
 
 		public double ScaleX { get; set; }

@@ -35,17 +35,19 @@ namespace WPFPrintLibrary
         /// <param name="AlignBottom">If true, TextBlock draws up from the position</param>
         public static void DrawTextBlock(this Canvas canvas, string Text, double PositionX = 0, double PositionY = 0, Brush TextForeground = null, double FontSize = 10, FontWeight? FontWeight = null, FontStyle? FontStyle = null, FontFamily FontFamily = null, bool AlignBottom = false)
         {
-            // Unset arguments fall back to black text with normal weight and style.
+            // Unset arguments fall back to black text in the default family, with normal weight
+            // and style.
             TextForeground = TextForeground ?? Brushes.Black;
             FontWeight = FontWeight == null ? System.Windows.FontWeights.Normal : FontWeight;
             FontStyle = FontStyle == null ? System.Windows.FontStyles.Normal : FontStyle;
-            FontFamily = new FontFamily();
+            FontFamily = FontFamily ?? new FontFamily();
 
             TextBlock textBlock = new TextBlock()
             {
                 FontFamily = FontFamily,
                 FontSize = FontSize,
                 FontWeight = FontWeight.Value,
+                FontStyle = FontStyle.Value,
                 Text = Text,
                 Foreground = TextForeground
             };
@@ -65,7 +67,7 @@ namespace WPFPrintLibrary
             {
                 // Shifting up by the measured height makes PositionY the bottom edge of the text
                 // instead of its top.
-                textBlock.LayoutTransform = new TranslateTransform(0, -textBlock.DesiredSize.Height);
+                textBlock.RenderTransform = new TranslateTransform(0, -textBlock.DesiredSize.Height);
                 textBlock.UpdateLayout();
             }
         }
@@ -96,6 +98,11 @@ namespace WPFPrintLibrary
                     return SearchMax.End;
                 else
                 {
+                    // In a gap between regions, the gap maps linearly from the end of the region
+                    // below it to the start of the region above it.
+                    ScaleRegion below = Regions.Where(o => o.ValueEnd < Input).OrderBy(o => o.ValueEnd).Last();
+                    ScaleRegion above = Regions.Where(o => o.ValueStart >= Input).OrderBy(o => o.ValueStart).First();
+                    region = new ScaleRegion { ValueStart = below.ValueEnd, ValueEnd = above.ValueStart, Start = below.End, End = above.Start };
                     double pos = (Input - region.ValueStart) / (region.ValueEnd - region.ValueStart) * (region.End - region.Start) + region.Start;
                     return pos;
                 }

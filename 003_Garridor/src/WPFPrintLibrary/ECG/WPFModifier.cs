@@ -39,6 +39,14 @@ namespace WPFPrintLibrary.ECG
                 throw new Exception() { Source = "User does not exist." };
             else
             {
+                this.Language = Language;
+                this.Measurement = Measurement;
+                this.Patient = Patient;
+                this.User = User;
+                this.WorkingGroup = WorkingGroup;
+                this.FileData = FileData;
+                this.Comment = Comment;
+
                 // These DataKey values mark a measurement that has no recorded data.
                 if (Measurement.DataKey == "NoData" || Measurement.DataKey == "Empty" || Measurement.DataKey == null)
                     NoData = true;
