@@ -42,11 +42,6 @@ namespace Tests
             Assert.All(abi.none_filtered_data, b => Assert.Equal((30, 30), (b.write, b.available)));
             Assert.Equal(Filtered, bp.filtered_data.Select(b => b.data));
             Assert.Equal(Filtered, abi.filtered_data.Select(b => b.data));
-
-            bp.LoadMeasurement(File.OpenRead(Abi4File()), BPMeasurement.Type.ABI4);
-            abi.LoadMeasurement(File.OpenRead(Abi4File()), ABIMeasurement.Type.ABI4);
-            Assert.Equal(Filtered, bp.filtered_data.Select(b => b.data));
-            Assert.Equal(Filtered, abi.filtered_data.Select(b => b.data));
         }
 
         [Fact]

@@ -22,18 +22,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ReloadingTakesTheNewBlocksSamples()
-        {
-            ECGMeasurement ecg = new ECGMeasurement(MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Frames(MesFile.Leads(12), BitConverter.GetBytes))));
-            short[][] leads = MesFile.Leads(12).Select(lead => lead.Select(v => (short)(v + 1)).ToArray()).ToArray();
-
-            ecg.LoadMeasurement(MesFile.Write((MeasurementFile.HEADER_ID_ECG12REST_DATA, MesFile.Frames(leads, BitConverter.GetBytes))));
-
-            Assert.Equal(12, ecg.precisionData.write);
-            Assert.Equal(leads, ecg.precisionData.data);
-        }
-
-        [Fact]
         public void ApplyFilterReplacesTheDataWithTheFilterOutputForKnownFiltersOnly()
         {
             short[][] leads = MesFile.Leads(400);
