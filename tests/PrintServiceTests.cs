@@ -129,7 +129,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MeasurementDataNamesThePatientsGender()
+        public void MeasurementDataNamesThePatientsGenderAndLeavesAMissingPatientEmpty()
         {
             PrintData data = new PrintData { Patient = new Patient { Gender = Gender.Male } };
             Assert.Equal("male", data.ToMeasurementData().PatientGender);
