@@ -339,8 +339,8 @@ namespace WPFPrintLibrary
 		{
 
 			double gridsize = ConversionHelper.FromMillimeterToPixel(1);
-			SolidColorBrush _color1 = Brushes.Black;
-			SolidColorBrush _color2 = Brushes.Black;
+			SolidColorBrush minorLineColor = Brushes.Black;
+			SolidColorBrush majorLineColor = Brushes.Black;
 			int rowCount = 5;
 
 			for (int rowCounter = 0; rowCounter * gridsize <= width; rowCounter += rowCount)
@@ -354,7 +354,7 @@ namespace WPFPrintLibrary
 					Y2 = height,
 					StrokeThickness = ConversionHelper.FromMillimeterToPixel(0.2),
 					StrokeDashArray = { 0.5, 2.0 },
-					Stroke = _color2
+					Stroke = majorLineColor
 				};
 
 				SetTop(line, 0);
@@ -365,7 +365,7 @@ namespace WPFPrintLibrary
 			}
 			for (int rowCounter = 0; rowCounter * gridsize <= width; rowCounter += 1)
 			{
-				if ((rowCounter) % 5 != 0)
+				if ((rowCounter) % rowCount != 0)
 				{
 					double StartX = rowCounter * gridsize;
 					if ((rowCounter) % rowCount != 0)
@@ -378,7 +378,7 @@ namespace WPFPrintLibrary
 							Y2 = height,
 							StrokeThickness = ConversionHelper.FromMillimeterToPixel(0.1),
 							StrokeDashArray = { 0, 10, 1, 9, 1, 9, 1, 9, 1, 9 },
-							Stroke = _color1
+							Stroke = minorLineColor
 						};
 
 						SetTop(line, 0);
@@ -400,7 +400,7 @@ namespace WPFPrintLibrary
 					Y2 = 0,
 					StrokeThickness = ConversionHelper.FromMillimeterToPixel(0.2),
 					StrokeDashArray = { 0, 2.5, 0.5, 2, 0.5, 2, 0.5, 2, 0.5, 2, 0.5, 2, 0.5, 2, 0.5, 2, 0.5, 2, 0.5, 2 },
-					Stroke = _color2
+					Stroke = majorLineColor
 				};
 
 				SetTop(line, StartY);
@@ -495,9 +495,9 @@ namespace WPFPrintLibrary
 		/// Returns the total height of the first count rows of the column that starts at offset,
 		/// i.e. the space taken by the rows above row count.
 		/// </summary>
-		private double SumDimensions(double[] dimesions, int count, int offset = 0)
+		private double SumDimensions(double[] dimensions, int count, int offset = 0)
 		{
-			return dimesions.Skip(offset).Take(count).Sum();
+			return dimensions.Skip(offset).Take(count).Sum();
 		}
 
 		public double GetLineHeight(short[] data, double maxLength, double sensitivity, double speed)
@@ -517,7 +517,7 @@ namespace WPFPrintLibrary
 			var points = data.
 				Skip(start).
 				Take((int)(length - start)).
-				Select(L => ((double)L) * sensitivity * -ConversionHelper.FromMillimeterToPixel(0.001));
+				Select(L => L * sensitivity * -ConversionHelper.FromMillimeterToPixel(0.001));
 			double height = points.Max() - points.Min();
 			// Never lower than the calibration pulse height. At 10 mm/mV, a 500-unit range is 5
 			// mm, which is raised to 10 mm.
@@ -539,7 +539,7 @@ namespace WPFPrintLibrary
 			// heightOffset × 2 centred on startY, and the calibration pulse centred on startY.
 			Brush BlackGrey = new SolidColorBrush(WPFPrintLibrary.Resources.GarridorColors.ChartPixelColor);
 			double ecgLineWidth = ConversionHelper.FromMillimeterToPixel(0.3);
-			List<Point> points = new List<System.Windows.Point>();
+			List<Point> points = new List<Point>();
 
 			int i = 0;
 
@@ -581,7 +581,7 @@ namespace WPFPrintLibrary
 			foreach (short item in data)
 			{
 				double X = ConversionHelper.FromMillimeterToPixel(speed * 0.001 * i);
-				if (ConversionHelper.FromMillimeterToPixel(speed * 0.001 * i) > maxLength)
+				if (X > maxLength)
 				{
 					break;
 				}
@@ -600,9 +600,9 @@ namespace WPFPrintLibrary
 
 			// With two or fewer points, neither the trace nor the pulse is drawn, but the title
 			// added above stays.
-			if (points.ToArray().Count() > 2)
+			if (points.Count > 2)
 			{
-				GeometryGroup geom2 = new GeometryGroup();
+				GeometryGroup ecgGeometry = new GeometryGroup();
 
 				// Joins consecutive points into segments. X strictly increases, so IndexOf finds
 				// the current point, and the loop ends at the last one.
@@ -612,11 +612,11 @@ namespace WPFPrintLibrary
 					{
 						break;
 					}
-					geom2.Children.Add(
+					ecgGeometry.Children.Add(
 						new LineGeometry(p, points[points.IndexOf(p) + 1])
 						);
 				}
-				GeometryGroup geom = new GeometryGroup();
+				GeometryGroup pulseGeometry = new GeometryGroup();
 
 
 				foreach (Point p in soPoints)
@@ -625,7 +625,7 @@ namespace WPFPrintLibrary
 					{
 						break;
 					}
-					geom.Children.Add(
+					pulseGeometry.Children.Add(
 						new LineGeometry(p, soPoints[soPoints.IndexOf(p) + 1])
 						);
 				}
@@ -635,7 +635,7 @@ namespace WPFPrintLibrary
 
 
 
-				System.Windows.Shapes.Path pathEcg = new System.Windows.Shapes.Path() { Data = geom2, Stroke = BlackGrey, StrokeThickness = ecgLineWidth };
+				System.Windows.Shapes.Path pathEcg = new System.Windows.Shapes.Path() { Data = ecgGeometry, Stroke = BlackGrey, StrokeThickness = ecgLineWidth };
 				// The top is the row centre minus heightOffset, and the left edge follows the
 				// title space and the pulse space.
 				SetTop(pathEcg, firstPointY - heightOffset);
@@ -647,7 +647,7 @@ namespace WPFPrintLibrary
 
 
 
-				System.Windows.Shapes.Path pathSo = new System.Windows.Shapes.Path() { Data = geom, Stroke = BlackGrey, StrokeThickness = ecgLineWidth };
+				System.Windows.Shapes.Path pathSo = new System.Windows.Shapes.Path() { Data = pulseGeometry, Stroke = BlackGrey, StrokeThickness = ecgLineWidth };
 				// The pulse spans FromMillimeterToPixel(sensitivity) vertically, so subtracting
 				// half of it centres the pulse on the row.
 				SetTop(pathSo, startY - ConversionHelper.FromMillimeterToPixel(sensitivity) * 0.5);
@@ -673,7 +673,7 @@ namespace WPFPrintLibrary
 				new Point(ConversionHelper.FromMillimeterToPixel(4), startY+(inverse? -1 : 1) *-ConversionHelper.FromMillimeterToPixel(sensitivity)),
 				new Point(ConversionHelper.FromMillimeterToPixel(4), startY+0),
 				new Point(ConversionHelper.FromMillimeterToPixel(5), startY+0)
-			}.ToList();
+			};
 
 			foreach (Point p in points)
 			{
@@ -700,7 +700,7 @@ namespace WPFPrintLibrary
 			new Point(ConversionHelper.FromMillimeterToPixel(4), 0),
 			new Point(ConversionHelper.FromMillimeterToPixel(4), 0+ConversionHelper.FromMillimeterToPixel(sensitivity)),
 			new Point(ConversionHelper.FromMillimeterToPixel(5), 0+ConversionHelper.FromMillimeterToPixel(sensitivity)),
-		}.ToList();
+		};
 			points.InsertRange(0, soPoints);
 		}
 	}
