@@ -136,10 +136,10 @@ namespace EcgFilter
         /// <summary>
         /// Loads measurement file and builds data storage.
         /// </summary>
-        /// <param name="filename">File path to measurement file.</param>
-        public void LoadMeasurement(Stream filename)
+        /// <param name="dataStream">Stream of the measurement file.</param>
+        public void LoadMeasurement(Stream dataStream)
         {
-            if (measurementFile.AnalyseMeasurementFile(filename))
+            if (measurementFile.AnalyseMeasurementFile(dataStream))
             {
                 var header = measurementFile.FindHeaderID(MeasurementFile.HEADER_ID_ECG12REST_DATA);
                 if (header == null)

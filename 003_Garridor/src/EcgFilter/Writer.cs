@@ -16,9 +16,9 @@ namespace EcgFilter {
 			measurementFile.BeginFileContents (currentMeasurementDataHeader);
 		}
 
-		void CreateMeasurementFile(int filter, Stream filename) {
+		void CreateMeasurementFile(int filter, Stream outputStream) {
 			measurementFile = new MeasurementFile ();
-			measurementFile.SetOutputFile (filename);
+			measurementFile.SetOutputFile (outputStream);
 			currentMeasurementDataHeader = measurementFile.GetNewHeader (MeasurementFile.HEADER_ID_ECG12REST_DATA, 1);
 			measurementFile.BeginFileContents (currentMeasurementDataHeader);
 		}
@@ -40,7 +40,7 @@ namespace EcgFilter {
 			try {
 				ret.Position = 0;
 				return ret;
-			} catch (Exception t)
+			} catch (Exception)
 			{
 				return null;
 			}

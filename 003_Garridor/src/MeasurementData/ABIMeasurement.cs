@@ -169,7 +169,7 @@ namespace MeasurementData
 
                 // Index is leg systolic divided by arm systolic. Example: 120 / 100 = 1.2. If
                 // arm.sys is 0, float division gives infinity or NaN and does not throw.
-                return (float)(leg.sys / arm.sys);
+                return leg.sys / arm.sys;
             }
 
 
@@ -198,7 +198,7 @@ namespace MeasurementData
 
                 // Same flag check and ratio as getABIIndexFloat, with the toe result passed as
                 // leg.
-                return (float)(leg.sys / arm.sys);
+                return leg.sys / arm.sys;
             }
 
 
@@ -338,14 +338,11 @@ namespace MeasurementData
                 // dataSize is in bytes. It is divided by 4 bytes per sample and then split across
                 // the channels. Example: 48000 bytes over 3 cuffs gives 4000 samples per channel.
                 int dataSizePerChannel = (headerUnfiltered.dataSize / 4) / channelCount;
-                int bytesRead = 0;
+                int framesRead = 0;
 
 
                 measurementFile.BeginReadMeasurementData(headerUnfiltered);
-                // bytesRead counts sample frames, not bytes, so it is compared with the
-                // per-channel sample count.
-                int incr = 1;
-                while (bytesRead < ((headerUnfiltered.dataSize / 4) / channelCount))
+                while (framesRead < ((headerUnfiltered.dataSize / 4) / channelCount))
                 {
                     // A short read ends the loop early and keeps whatever samples were already
                     // stored.
@@ -366,7 +363,7 @@ namespace MeasurementData
                         channel++;
                         index += 4;
                     }
-                    bytesRead += incr;
+                    framesRead++;
                 }
                 // The buffer holds the block's samples, up to its size.
                 for (int i = 0; i < none_filtered_data.Count(); i++)
@@ -398,8 +395,8 @@ namespace MeasurementData
                 }
 
                 measurementFile.BeginReadMeasurementData(headerFiltered);
-                bytesRead = 0;
-                while (bytesRead < ((headerFiltered.dataSize / 4) / channelCount))
+                framesRead = 0;
+                while (framesRead < ((headerFiltered.dataSize / 4) / channelCount))
                 {
                     if (!measurementFile.ReadMeasurementData(rawData, 0, sizeof(int) * channelCount)) break;
 
@@ -415,7 +412,7 @@ namespace MeasurementData
                         channel++;
                         index += 4;
                     }
-                    bytesRead += incr;
+                    framesRead++;
                 }
                 for (int i = 0; i < filtered_data.Count(); i++)
                     bufFiltered[i].available = bufFiltered[i].size - bufFiltered[i].write;

@@ -85,9 +85,9 @@ namespace MeasurementData
             }
         }
 
-        public void LoadMeasurement(Stream filename)
+        public void LoadMeasurement(Stream dataStream)
         {
-            if (measurementFile.AnalyseMeasurementFile(filename))
+            if (measurementFile.AnalyseMeasurementFile(dataStream))
             {
                 MeasurementFile.Header header = measurementFile.FindHeaderID(MeasurementFile.HEADER_ID_ECG12REST_DATA);
                 if (header == null || header.dataSize < 0)
@@ -134,14 +134,14 @@ namespace MeasurementData
 
             switch (filter)
             {
-                case (00): break;
-                case (25):
+                case 0: break;
+                case 25:
                     precisionData.data = ECGFilters.Filter(precisionData.data, 0, precisionData.write, ECGFilters.LOWPASS_COEF_25);
                     break;
-                case (35):
+                case 35:
                     precisionData.data = ECGFilters.Filter(precisionData.data, 0, precisionData.write, ECGFilters.LOWPASS_COEF_35);
                     break;
-                case (45):
+                case 45:
                     precisionData.data = ECGFilters.Filter(precisionData.data, 0, precisionData.write, ECGFilters.LOWPASS_COEF_45);
                     break;
             }
@@ -158,11 +158,11 @@ namespace MeasurementData
 
             switch (filter)
             {
-                case (25):
+                case 25:
                     return ECGFilters.Filter(precisionData.data, 0, precisionData.write, ECGFilters.LOWPASS_COEF_25);
-                case (35):
+                case 35:
                     return ECGFilters.Filter(precisionData.data, 0, precisionData.write, ECGFilters.LOWPASS_COEF_35);
-                case (45):
+                case 45:
                     return ECGFilters.Filter(precisionData.data, 0, precisionData.write, ECGFilters.LOWPASS_COEF_45);
                 default:
                     return null;

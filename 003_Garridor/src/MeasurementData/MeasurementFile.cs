@@ -218,7 +218,6 @@ namespace MeasurementData
                 }
                 catch (FileNotFoundException) { }
                 catch (IOException) { }
-                finally { try { } catch (IOException) { } }
             }
 
             // Fails only when not even the first header was valid. An I/O error midway keeps the
