@@ -210,8 +210,7 @@ namespace mTABLET_Print_Service
                 var configFile = "PredefinedIPAddresses.config";
                 var configPath = Path.Combine(appDataDir, appData, configFile);
 
-                var predefIPs = File.ReadLines(configPath);
-                var ipList = predefIPs.ToList();
+                var ipList = File.ReadLines(configPath).ToList();
                 
                 if (ipList.Count > 0)
                 {
@@ -468,15 +467,15 @@ namespace mTABLET_Print_Service
             {
                 // If the folder dialog is cancelled, the stored path stays unchanged; any
                 // exception while browsing is logged.
-                using (var ofd = new System.Windows.Forms.FolderBrowserDialog())
+                using (var folderDialog = new System.Windows.Forms.FolderBrowserDialog())
                 {
                     Log.Info("Browsing for file storage path.");
-                    if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         Dispatcher.Invoke(new Action(() =>
                             {
                                 Log.Info("File storage path selected, changing path to file.");
-                                UserSettings.FileStoragePath = new DirectoryInfo(ofd.SelectedPath);
+                                UserSettings.FileStoragePath = new DirectoryInfo(folderDialog.SelectedPath);
                                 Log.Info("File storage path successfully selected.");
                             }));
                     }
@@ -527,8 +526,8 @@ namespace mTABLET_Print_Service
         {
             // Wired to the Expanded event of the test-print expander. Scrolling to the end keeps
             // its newly shown controls in view.
-            var checkVal = sender as Expander;
-            if (checkVal.IsExpanded) SettingsScrollViewer.ScrollToEnd();
+            var expander = sender as Expander;
+            if (expander.IsExpanded) SettingsScrollViewer.ScrollToEnd();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using mTABLET_Print_Service.Components.TCP;
 using mTABLET_Print_Service.Core.MessageObjects;
 using mTABLET_Print_Service.Core.TCP;
+using mTABLET_Print_Service.Extensions;
 using log4net;
 using Newtonsoft.Json;
 using System;
@@ -32,7 +33,7 @@ namespace mTABLET_Print_Service.Components
 
         private Thread ListenerThread { get; set; }
         private AutoResetEvent KillSwitch { get;  set; } = new AutoResetEvent(false);
-        private List<TCP.CommunicationHandler> KillSwitches = new List<TCP.CommunicationHandler>();
+        private List<TCP.CommunicationHandler> CommunicationHandlers = new List<TCP.CommunicationHandler>();
         public System.Windows.Threading.Dispatcher Dispatcher { get; set; }
 
         #endregion
@@ -132,7 +133,7 @@ namespace mTABLET_Print_Service.Components
                         Thread handlerThread = new Thread(new ThreadStart(() =>
                         {
                             var communicationHandlerRef = new TCP.CommunicationHandler(Client);
-                            KillSwitches.Add(communicationHandlerRef);
+                            CommunicationHandlers.Add(communicationHandlerRef);
                         }));
 
                         handlerThread.Start();
@@ -197,11 +198,11 @@ namespace mTABLET_Print_Service.Components
 
             Log.Info("TCP server thread killed.");
 
-            foreach (TCP.CommunicationHandler kSwitch in KillSwitches)
+            foreach (TCP.CommunicationHandler communicationHandler in CommunicationHandlers)
             {
                 try
                 {
-                    kSwitch.Dispose();
+                    communicationHandler.Dispose();
                 }
                 catch { }
             }
@@ -252,7 +253,7 @@ namespace mTABLET_Print_Service.Components
                             TCPMessage req = new TCPMessage()
                             {
                                 RequestId = Guid.NewGuid(),
-                                RequestType = "stop_service",
+                                RequestType = RequestTypeHelper.TCP.StopService,
                                 Data = new AdditionalData() { Key = "mac_address", Value = mTABLET_Print_Service.Extensions.NetworkInfo.MacAddress }
                             };
 
@@ -287,7 +288,7 @@ namespace mTABLET_Print_Service.Components
                             TCPMessage req = new TCPMessage()
                             {
                                 RequestId = Guid.NewGuid(),
-                                RequestType = "print_pdf",
+                                RequestType = RequestTypeHelper.TCP.PrintPdfRequest,
                                 Data = new PrintData()
                                 {
                                     PrinterName = printerName,

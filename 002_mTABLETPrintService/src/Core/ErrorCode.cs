@@ -15,7 +15,7 @@ namespace mTABLET_Print_Service.Core {
 		public const string InvalidImageFormat = "EP0006";
 		public const string PrintBlocked = "EP0007";
 		public const string PrinterNotAvailable = "EP0008";
-		public const string OutOfPater = "EP0009";
+		public const string OutOfPaper = "EP0009";
 		public const string PrinterNeedsUserIntervention = "EP0010";
 		public const string PrintCancelled = "EP0011";
 		public const string PrintServerNotAvailable = "EP0012";

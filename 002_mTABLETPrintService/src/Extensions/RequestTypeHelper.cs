@@ -9,7 +9,7 @@ namespace mTABLET_Print_Service.Extensions {
 			/// Used in UDP exchanges; TCP request names are in the class below.
 			/// </summary>
 			public readonly static string mSERVICETabletRequest = "mservice_tablet_request";
-			public readonly static string mSERVICETabletRespone = "mservice_tablet_response";
+			public readonly static string mSERVICETabletResponse = "mservice_tablet_response";
 		}
 
 		public static class TCP {

@@ -21,12 +21,11 @@ namespace mTABLET_Print_Service.Extensions
             {
                 if (!file.Directory.Exists)
                     file.Directory.Create();
-                // Despite the variable name, the content is JSON.
-                var tomlVersion = JsonConvert.SerializeObject(objectToSave);
+                var json = JsonConvert.SerializeObject(objectToSave);
                 // CreateText overwrites any existing file.
                 using (var outStream = file.CreateText())
                 {
-                    outStream.WriteLine(tomlVersion);
+                    outStream.WriteLine(json);
                 }
             }
             catch (Exception)

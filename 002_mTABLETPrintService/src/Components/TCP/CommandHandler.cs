@@ -42,15 +42,15 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 switch (message.RequestType)
                 {
-                    case "printer_list":
+                    case RequestTypeHelper.TCP.PrinterListRequest:
                         List<PrinterData> pdList = SystemInfo.UsefulPrinterList;
                         new ResponseHandler(message.RequestId, pdList, handler);
 
                         break;
-                    case "printer_details":
+                    case RequestTypeHelper.TCP.PrinterDetailsRequest:
                         if (!(message.Data is string printerName))
                         {
-                            throw new PrinterServiceException("EP0001", "");
+                            throw new PrinterServiceException(ErrorCode.InvalidData, "");
                         }
 
                         PrinterData printerData = SystemInfo.UsefulPrinterList.FirstOrDefault(e =>
@@ -58,55 +58,55 @@ namespace mTABLET_Print_Service.Components.TCP
 
                         if (printerData == null)
                         {
-                            throw new PrinterServiceException("EP0002", "");
+                            throw new PrinterServiceException(ErrorCode.NoSuchPrinter, "");
                         }
 
                         new ResponseHandler(message.RequestId, printerData, handler);
                         break;
-                    case "service_info":
+                    case RequestTypeHelper.TCP.ServiceInfoRequest:
                         ServiceInfo si = new ServiceInfo();
 
                         new ResponseHandler(message.RequestId, si, handler);
                         break;
-                    case "print_measurement_ecg":
+                    case RequestTypeHelper.TCP.PrintMeasurementECGRequest:
                         PrintECG(message, handler);
                         break;
-                    case "print_measurement_abi":
+                    case RequestTypeHelper.TCP.PrintMeasurementABIRequest:
                         PrintPDF(message, handler);
                         break;
-                    case "print_measurement_bp":
+                    case RequestTypeHelper.TCP.PrintMeasurementBPRequest:
                         PrintPDF(message, handler);
                         break;
-                    case "print_measurement_spo2":
+                    case RequestTypeHelper.TCP.PrintMeasurementSPO2Request:
                         PrintPDF(message, handler);
                         break;
-                    case "print_measurement_abp":
+                    case RequestTypeHelper.TCP.PrintMeasurementABPRequest:
                         PrintPDF(message, handler);
                         break;
-                    case "print_image":
+                    case RequestTypeHelper.TCP.PrintImageRequest:
                         PrintImage(message, handler);
                         break;
-                    case "print_pdf":
+                    case RequestTypeHelper.TCP.PrintPdfRequest:
                         PrintPDF(message, handler);
                         break;
-                    case "print_test_page":
+                    case RequestTypeHelper.TCP.PrintTestPageRequest:
                         PrintTestPage(message, handler);
                         break;
-                    case "stop_service":
+                    case RequestTypeHelper.TCP.StopService:
                         StopService(message, handler);
                         break;
 
                 }
             }
-            catch (PrinterServiceException prninterServiceException)
+            catch (PrinterServiceException printerServiceException)
             {
-                ShowWindowsNotification(prninterServiceException.ErrorDescription);
+                ShowWindowsNotification(printerServiceException.ErrorDescription);
 
                 new ErrorHandler(message.RequestId, new ErrorDescriptor
                 {
-                    ErrorCode = prninterServiceException.ErrorCode,
-                    ErrorDescription = prninterServiceException.ErrorDescription,
-                    Exception = prninterServiceException
+                    ErrorCode = printerServiceException.ErrorCode,
+                    ErrorDescription = printerServiceException.ErrorDescription,
+                    Exception = printerServiceException
                 }, handler);
             }
             catch (Exception exception)
@@ -117,7 +117,7 @@ namespace mTABLET_Print_Service.Components.TCP
 
                 new ErrorHandler(message.RequestId, new ErrorDescriptor
                 {
-                    ErrorCode = "EPXXXX",
+                    ErrorCode = ErrorCode.UndocumentedError,
                     ErrorDescription = exception.Message,
                     Exception = exception
                 }, handler);
@@ -133,7 +133,7 @@ namespace mTABLET_Print_Service.Components.TCP
         {
             PrintStatusDescriptor printStatusDescriptor = new PrintStatusDescriptor
             {
-                Status = "SP0004",
+                Status = PrintSuccessCode.ReceivedRequest,
                 StatusDescription = "ECG print request received."
             };
 
@@ -143,15 +143,7 @@ namespace mTABLET_Print_Service.Components.TCP
 
             if (message.Data.TryCastToObject(out PrintData pData))
             {
-                bool forceToPrintFileOnGarridorPrinter;
-                if (pData.PrinterName == Constants.GARRIDORPrinterName)
-                {
-                    forceToPrintFileOnGarridorPrinter = true;
-                }
-                else
-                {
-                    forceToPrintFileOnGarridorPrinter = false;
-                }
+                bool forceToPrintFileOnGarridorPrinter = pData.PrinterName == Constants.GARRIDORPrinterName;
                 pData.ValidateAndCorrect(forceToPrintFileOnGarridorPrinter);
 
                 if (pData.PdfFileIncluded)
@@ -184,9 +176,9 @@ namespace mTABLET_Print_Service.Components.TCP
                         # region viz canvas to PDF
 
                         var pageWidth = 1065.6;
-                        var pageheight = 768;
+                        var pageHeight = 768;
                         var ecgCanvas = new EcgCanvas(
-                            new Rect(0, 19.2, pageheight, pageWidth),
+                            new Rect(0, 19.2, pageHeight, pageWidth),
                             pData.Language,
                             pData.EcgMeasurement,
                             pData.Patient,
@@ -263,7 +255,7 @@ namespace mTABLET_Print_Service.Components.TCP
                                         $"Print server {serverName} is not available.");
                                     new ErrorHandler(message.RequestId, new ErrorDescriptor
                                     {
-                                        ErrorCode = "EP0012"
+                                        ErrorCode = ErrorCode.PrintServerNotAvailable
                                     }, handler);
 
                                     return;
@@ -308,7 +300,7 @@ namespace mTABLET_Print_Service.Components.TCP
                                                 $"Printer {printer.PrinterName} is not available.");
                                             new ErrorHandler(message.RequestId, new ErrorDescriptor
                                             {
-                                                ErrorCode = "EP0008"
+                                                ErrorCode = ErrorCode.PrinterNotAvailable
                                             }, handler);
 
                                             return;
@@ -343,7 +335,7 @@ namespace mTABLET_Print_Service.Components.TCP
                                         Log.Error("Error printing. Reason: ", e);
                                         new ErrorHandler(message.RequestId, new ErrorDescriptor
                                         {
-                                            ErrorCode = "EP0005",
+                                            ErrorCode = ErrorCode.ErrorPrinting,
                                             Exception = e
                                         }, handler);
                                     }
@@ -355,7 +347,7 @@ namespace mTABLET_Print_Service.Components.TCP
                             {
                                 new ErrorHandler(message.RequestId, new ErrorDescriptor
                                 {
-                                    ErrorCode = "EP0005",
+                                    ErrorCode = ErrorCode.ErrorPrinting,
                                     ErrorDescription = string.Empty,
                                     Exception = ex
                                 }, handler);
@@ -365,13 +357,13 @@ namespace mTABLET_Print_Service.Components.TCP
                     catch (Exception ex)
                     {
                         Log.Error("mTABLET_Print_Service.Components.TCP.PrintECG", ex);
-                        throw new PrinterServiceException("EP0001", "");
+                        throw new PrinterServiceException(ErrorCode.InvalidData, "");
                     }
                 }
             }
             else
             {
-                throw new PrinterServiceException("EP0001", "");
+                throw new PrinterServiceException(ErrorCode.InvalidData, "");
             }
         }
 
@@ -384,7 +376,7 @@ namespace mTABLET_Print_Service.Components.TCP
         {
             PrintStatusDescriptor printStatusDescription = new PrintStatusDescriptor
             {
-                Status = "SP0004",
+                Status = PrintSuccessCode.ReceivedRequest,
                 StatusDescription = "PDF print request received."
             };
 
@@ -405,7 +397,7 @@ namespace mTABLET_Print_Service.Components.TCP
                 }
             }
 
-            throw new PrinterServiceException("EP0001", "");
+            throw new PrinterServiceException(ErrorCode.InvalidData, "");
         }
 
         /// <summary>
@@ -442,7 +434,7 @@ namespace mTABLET_Print_Service.Components.TCP
                         ShowWindowsNotification($"Print server {serverName} is not available.");
                         new ErrorHandler(requestId, new ErrorDescriptor
                         {
-                            ErrorCode = "EP0012"
+                            ErrorCode = ErrorCode.PrintServerNotAvailable
                         }, handler);
 
                         return;
@@ -462,7 +454,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 if (!CheckPrintQueue(printQueue, out string statusReport))
                 {
-                    new ErrorHandler(requestId, new ErrorDescriptor { ErrorCode = "EP0008" }, handler);
+                    new ErrorHandler(requestId, new ErrorDescriptor { ErrorCode = ErrorCode.PrinterNotAvailable }, handler);
 
                     return;
                 }
@@ -495,7 +487,7 @@ namespace mTABLET_Print_Service.Components.TCP
 
                     if (!IsInsideFolder(filename, UserSettingsViewModel.GetUserSettings.FileStoragePath))
                     {
-                        throw new PrinterServiceException("EP0001", "");
+                        throw new PrinterServiceException(ErrorCode.InvalidData, "");
                     }
 
                     filename = filename.NextAvailableFilename();
@@ -531,7 +523,7 @@ namespace mTABLET_Print_Service.Components.TCP
 
                 PrintStatusDescriptor printStatusDescriptor = new PrintStatusDescriptor
                 {
-                    Status = "SP0001",
+                    Status = PrintSuccessCode.Printed,
                     StatusDescription = $"The print job has finished.",
                     IsFinal = true
                 };
@@ -551,7 +543,7 @@ namespace mTABLET_Print_Service.Components.TCP
         {
             PrintStatusDescriptor printStatusDescription = new PrintStatusDescriptor
             {
-                Status = "SP0004",
+                Status = PrintSuccessCode.ReceivedRequest,
                 StatusDescription = "Image print request received."
             };
 
@@ -577,7 +569,7 @@ namespace mTABLET_Print_Service.Components.TCP
                 return;
             }
 
-            throw new PrinterServiceException("EP0001", "");
+            throw new PrinterServiceException(ErrorCode.InvalidData, "");
         }
 
         /// <summary>
@@ -593,7 +585,7 @@ namespace mTABLET_Print_Service.Components.TCP
         {
             PrintStatusDescriptor printStatusDescription = new PrintStatusDescriptor
             {
-                Status = "SP0004",
+                Status = PrintSuccessCode.ReceivedRequest,
                 StatusDescription = "Test page print request received."
             };
 
@@ -604,12 +596,12 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 if (!SystemInfo.PrintTestPage(pData.PrinterName))
                 {
-                    throw new PrinterServiceException("EP0005", "");
+                    throw new PrinterServiceException(ErrorCode.ErrorPrinting, "");
                 }
 
                 printStatusDescription = new PrintStatusDescriptor
                 {
-                    Status = "SP0002",
+                    Status = PrintSuccessCode.Printing,
                     StatusDescription = "Test page has been successfully sent to print."
                 };
 
@@ -619,7 +611,7 @@ namespace mTABLET_Print_Service.Components.TCP
                 return;
             }
 
-            throw new PrinterServiceException("EP0001", "");
+            throw new PrinterServiceException(ErrorCode.InvalidData, "");
         }
 
         private static bool IsInsideFolder(string path, string folder)
@@ -653,14 +645,14 @@ namespace mTABLET_Print_Service.Components.TCP
                 page.Margin = new Thickness(9.6 + 9.6, 0, 9.6 + 9.6, 0);
                 ((IAddChild)pageContent).AddChild(page);
                 document.Pages.Add(pageContent);
-                var xpsDoc = new System.Windows.Xps.Packaging.XpsDocument(package);
-                var xpsDoc2 = System.Windows.Xps.Packaging.XpsDocument.CreateXpsDocumentWriter(xpsDoc);
-                xpsDoc2.Write(document);
-                xpsDoc.Close();
+                var xpsDocument = new System.Windows.Xps.Packaging.XpsDocument(package);
+                var xpsWriter = System.Windows.Xps.Packaging.XpsDocument.CreateXpsDocumentWriter(xpsDocument);
+                xpsWriter.Write(document);
+                xpsDocument.Close();
                 package.Close();
 
-                var xpsDoc3 = PdfSharp.Xps.XpsModel.XpsDocument.Open(stream);
-                XpsConverter.Convert(xpsDoc3, filename, 0);
+                var xpsModel = PdfSharp.Xps.XpsModel.XpsDocument.Open(stream);
+                XpsConverter.Convert(xpsModel, filename, 0);
             }
             catch (Exception e)
             {
@@ -691,7 +683,7 @@ namespace mTABLET_Print_Service.Components.TCP
                 }
             }
 
-            throw new Exception("EP0001");
+            throw new Exception(ErrorCode.InvalidData);
         }
 
         private static void TrackPrintJob(Guid requestId, CommunicationHandler handler, PrintQueue pq, string documentName, bool isNetworkPrinter)
@@ -738,16 +730,16 @@ namespace mTABLET_Print_Service.Components.TCP
                     return;
                 }
 
-                bool trackPrintJobJobFinished = false;
+                bool printJobFinished = false;
 
                 Stopwatch trackStopwatch = new Stopwatch();
                 trackStopwatch.Start();
 
-                while (!trackPrintJobJobFinished && trackStopwatch.Elapsed.TotalSeconds < 10)
+                while (!printJobFinished && trackStopwatch.Elapsed.TotalSeconds < 10)
                 {
                     pji.Refresh();
 
-                    trackPrintJobJobFinished =
+                    printJobFinished =
                         (pji.JobStatus & PrintJobStatus.Completed) == PrintJobStatus.Completed ||
                         (pji.JobStatus & PrintJobStatus.Printed) == PrintJobStatus.Printed ||
 
@@ -763,7 +755,7 @@ namespace mTABLET_Print_Service.Components.TCP
 
                     if (pji.JobStatus != currentJobStatus)
                     {
-                        if (!trackPrintJobJobFinished)
+                        if (!printJobFinished)
                         {
                             HandlePrintStatusResponse(requestId, handler, documentName, pji.JobStatus);
                         }
@@ -778,12 +770,12 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 Win32_PrintJob finishedWin32PrintJob = null;
 
-                bool trackPrintJobJobFinished = false;
+                bool printJobFinished = false;
 
                 Stopwatch trackStopwatch = new Stopwatch();
                 trackStopwatch.Start();
 
-                while (!trackPrintJobJobFinished && trackStopwatch.Elapsed.TotalSeconds < 30)
+                while (!printJobFinished && trackStopwatch.Elapsed.TotalSeconds < 30)
                 {
                     Win32_PrintJob currentWin32PrintJob = SystemInfo.GetPrintJob(documentName);
 
@@ -796,7 +788,7 @@ namespace mTABLET_Print_Service.Components.TCP
                     {
                         finishedWin32PrintJob = currentWin32PrintJob;
 
-                        trackPrintJobJobFinished = (finishedWin32PrintJob.JobStatus & PrintJobStatus.Completed) ==
+                        printJobFinished = (finishedWin32PrintJob.JobStatus & PrintJobStatus.Completed) ==
                                                    PrintJobStatus.Completed ||
                                                    (finishedWin32PrintJob.JobStatus & PrintJobStatus.Printed) ==
                                                    PrintJobStatus.Printed ||
@@ -820,7 +812,7 @@ namespace mTABLET_Print_Service.Components.TCP
 
                         if (finishedWin32PrintJob.JobStatus != currentJobStatus)
                         {
-                            if (!trackPrintJobJobFinished)
+                            if (!printJobFinished)
                             {
                                 HandlePrintStatusResponse(requestId, handler, documentName, finishedWin32PrintJob.JobStatus);
                             }
@@ -943,7 +935,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 new ErrorHandler(requestId, new ErrorDescriptor
                 {
-                    ErrorCode = "EP0005",
+                    ErrorCode = ErrorCode.ErrorPrinting,
                     ErrorDescription = "The print job was blocked."
                 }, handler);
 
@@ -958,7 +950,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 PrintStatusDescriptor printStatusDescriptor = new PrintStatusDescriptor
                 {
-                    Status = "SP0001",
+                    Status = PrintSuccessCode.Printed,
                     StatusDescription =
                         "The print job has finished. Have user recheck all output bins and be sure the correct printer is being checked.",
                     IsFinal = isFinal
@@ -977,7 +969,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 ErrorDescriptor errorDescriptor = new ErrorDescriptor
                 {
-                    ErrorCode = "EP0005",
+                    ErrorCode = ErrorCode.ErrorPrinting,
                     ErrorDescription =
                         "The user or someone with administration rights to the queue has deleted the job. It must be resubmitted."
                 };
@@ -994,7 +986,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 ErrorDescriptor errorDescriptor = new ErrorDescriptor
                 {
-                    ErrorCode = "EP0005",
+                    ErrorCode = ErrorCode.ErrorPrinting,
                     ErrorDescription = "The print job has errored."
                 };
 
@@ -1009,7 +1001,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 ErrorDescriptor errorDescriptor = new ErrorDescriptor
                 {
-                    ErrorCode = "EP0005",
+                    ErrorCode = ErrorCode.ErrorPrinting,
                     ErrorDescription = "The printer is offline. Have user put it online with printer front panel."
                 };
 
@@ -1025,7 +1017,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 ErrorDescriptor errorDescriptor = new ErrorDescriptor
                 {
-                    ErrorCode = "EP0005",
+                    ErrorCode = ErrorCode.ErrorPrinting,
                     ErrorDescription =
                         "The printer is out of paper of the size required by the job. Have user add paper."
                 };
@@ -1042,7 +1034,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 ErrorDescriptor errorDescriptor = new ErrorDescriptor
                 {
-                    ErrorCode = "EP0005",
+                    ErrorCode = ErrorCode.ErrorPrinting,
                     ErrorDescription = "The print job is paused."
                 };
 
@@ -1058,7 +1050,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 PrintStatusDescriptor printStatusDescriptor = new PrintStatusDescriptor
                 {
-                    Status = "SP0002",
+                    Status = PrintSuccessCode.Printing,
                     StatusDescription = "The job is printing now.",
                     IsFinal = isFinal
                 };
@@ -1075,7 +1067,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 PrintStatusDescriptor printStatusDescriptor = new PrintStatusDescriptor
                 {
-                    Status = "SP0003",
+                    Status = PrintSuccessCode.Spooling,
                     StatusDescription = "The job is spooling now.",
                     IsFinal = isFinal
                 };
@@ -1092,7 +1084,7 @@ namespace mTABLET_Print_Service.Components.TCP
             {
                 ErrorDescriptor errorDescriptor = new ErrorDescriptor
                 {
-                    ErrorCode = "EP0005",
+                    ErrorCode = ErrorCode.ErrorPrinting,
                     ErrorDescription = "The printer needs human intervention."
                 };
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Threading;
 using mTABLET_Print_Service.Core.TCP;
 using System.IO;
-using Console = System.Console;
 using log4net;
 using mTABLET_Print_Service.Extensions;
 using Newtonsoft.Json;

@@ -85,14 +85,13 @@ namespace mTABLET_Print_Service.Components.TCP {
 				(int)(e.PageSettings.PaperSize.Height - totalYMargin - 4f));
 
 			var sourceImage = pData.GenerateImage() as Bitmap;
-			double W = (double)sourceImage.Width;
-			double H = (double)sourceImage.Height;
-			double x = (double)imageBounds.Width;
-			double y = (double)imageBounds.Height;
-			double scale = 1.0;
+			double W = sourceImage.Width;
+			double H = sourceImage.Height;
+			double x = imageBounds.Width;
+			double y = imageBounds.Height;
 			// Uniform scale to fit both dimensions without distortion; e.g. a 2000x1000 image into
 			// 780x1000 scales by 0.39 to 780x390.
-			scale = Math.Min(x / W, y / H);
+			double scale = Math.Min(x / W, y / H);
 
 			imageBounds.Height = (int)(sourceImage.Height * scale);
 			imageBounds.Width = (int)(sourceImage.Width * scale);
@@ -104,8 +103,8 @@ namespace mTABLET_Print_Service.Components.TCP {
 			// Text layout offsets are measured from the image's bottom edge, in page units.
 			var bottom = imageBounds.Y + imageBounds.Height + 9; //hard coded image/text separation
 			var dateOffset = bottom + 7;
-			var commentPromt = dateOffset + 11 + 10;
-			var commentOffset = commentPromt + 6 + 6;
+			var commentPrompt = dateOffset + 11 + 10;
+			var commentOffset = commentPrompt + 6 + 6;
 			var firstColumn = 22;
 			var secondColumn = 158;
 			var thirdColumn = 277;
@@ -118,7 +117,7 @@ namespace mTABLET_Print_Service.Components.TCP {
 
 			e.Graphics.DrawString($"{DateTime.Now.ToString("M.dd.yyyy, H:mm")}", dateFont, brush, firstColumn, dateOffset);
 
-			e.Graphics.DrawString("Comment".ToUpper(), headerFont, brush, firstColumn, commentPromt);
+			e.Graphics.DrawString("Comment".ToUpper(), headerFont, brush, firstColumn, commentPrompt);
 
 			e.Graphics.DrawString("Patient".ToUpper(), headerFont, brush, thirdColumn, bottom);
 			e.Graphics.DrawString("Doctor".ToUpper(), headerFont, brush, secondColumn, bottom);

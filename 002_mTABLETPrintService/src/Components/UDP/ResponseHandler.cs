@@ -39,7 +39,7 @@ namespace mTABLET_Print_Service.Components.UDP
 
             UDPMessage message = new UDPMessage()
             {
-                RequestType = RequestTypeHelper.UDP.mSERVICETabletRespone,
+                RequestType = RequestTypeHelper.UDP.mSERVICETabletResponse,
                 Data = Content
             };
 

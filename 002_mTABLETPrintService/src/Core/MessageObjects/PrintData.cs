@@ -73,7 +73,7 @@ namespace mTABLET_Print_Service.Core.MessageObjects
 
                 if (printer == null)
                 {
-                    throw new PrinterServiceException("EP0004", $"Printer {PrinterName} is not available.");
+                    throw new PrinterServiceException(ErrorCode.InvalidPrinter, $"Printer {PrinterName} is not available.");
                 }
             }
             //See if gist has to be generated
@@ -83,7 +83,7 @@ namespace mTABLET_Print_Service.Core.MessageObjects
                 // data, so all three are required.
                 if (User == null || WorkingGroup == null || Patient == null)
                 {
-                    throw new PrinterServiceException("EP0001", "Invalid data!");
+                    throw new PrinterServiceException(ErrorCode.InvalidData, "Invalid data!");
                 }
             }
 
@@ -91,7 +91,7 @@ namespace mTABLET_Print_Service.Core.MessageObjects
             {
                 if (!FileHelper.TryConvertFromBase64String(PdfFile, out PdfFileBytes))
                 {
-                    throw new PrinterServiceException("EP0001", "Invalid data!");
+                    throw new PrinterServiceException(ErrorCode.InvalidData, "Invalid data!");
                 }
             }
 
