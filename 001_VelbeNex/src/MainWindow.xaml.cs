@@ -16,23 +16,23 @@ namespace VelbeNex
     public partial class MainWindow : Window
     {
         static string AppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-        static string ExePath = "GARRIDOR\\mTABLET Print Service";
+        static string InstallFolder = "GARRIDOR\\mTABLET Print Service";
         static string ExeName = "mTABLET Print Service.exe";
         static string AppName = "mTABLET Print Service";
-        static string FilePath = Path.Combine(AppDataPath, ExePath, ExeName);
+        static string FilePath = Path.Combine(AppDataPath, InstallFolder, ExeName);
         public MainWindow()
         {
             try 
             {
                 string xmlURL = "https://updates.example/software/update_mprintservice.xml";
-                Version updateversion;
+                Version installedVersion;
                 if (File.Exists(FilePath))
                 {
                     try
                     {
                         // File at Roaming Exists.
-                        updateversion = GetFileVersionInfo(FilePath);
-                        AutoUpdater.Start(xmlURL, AppName, updateversion, FilePath);
+                        installedVersion = GetFileVersionInfo(FilePath);
+                        AutoUpdater.Start(xmlURL, AppName, installedVersion, FilePath);
                         Application.Current.Shutdown(0);
                         return;
                     }
@@ -41,10 +41,10 @@ namespace VelbeNex
                 else
                 {
                     // Not exists
-                    Version currversion = GetFileVersionInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ExeName));
+                    Version bundledVersion = GetFileVersionInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ExeName));
                     try
                     {
-                        AutoUpdater.Start(xmlURL, AppName, currversion, FilePath);
+                        AutoUpdater.Start(xmlURL, AppName, bundledVersion, FilePath);
                         Application.Current.Shutdown(0);
                         return;
                     }
@@ -59,22 +59,22 @@ namespace VelbeNex
             {
                 try
                 {
-                    var updateversion = GetFileVersionInfo(FilePath);
-                    if (GetFileVersionInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ExeName)).CompareTo(updateversion) > 0)
+                    var installedVersion = GetFileVersionInfo(FilePath);
+                    if (GetFileVersionInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ExeName)).CompareTo(installedVersion) > 0)
                     {
                         InitializeComponent();
                         string currDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                         DirectoryInfo sourceDirInfo = new DirectoryInfo(currDir);
-                        if (!Directory.Exists(Path.Combine(AppDataPath, ExePath)))
+                        if (!Directory.Exists(Path.Combine(AppDataPath, InstallFolder)))
                         {
-                            Directory.CreateDirectory(Path.Combine(AppDataPath, ExePath));
+                            Directory.CreateDirectory(Path.Combine(AppDataPath, InstallFolder));
                         }
                         Task.Run(() =>
                         {
                             try
                             {
                                 Computer local = new Computer();
-                                local.FileSystem.CopyDirectory(sourceDirInfo.FullName, Path.Combine(AppDataPath, ExePath), overwrite: true);
+                                local.FileSystem.CopyDirectory(sourceDirInfo.FullName, Path.Combine(AppDataPath, InstallFolder), overwrite: true);
                                 Process.Start(FilePath);
                             }
                             catch (Exception ex)
@@ -109,16 +109,16 @@ namespace VelbeNex
                 InitializeComponent();
                 string currDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 DirectoryInfo sourceDirInfo = new DirectoryInfo(currDir);
-                if (!Directory.Exists(Path.Combine(AppDataPath, ExePath)))
+                if (!Directory.Exists(Path.Combine(AppDataPath, InstallFolder)))
                 {
-                    Directory.CreateDirectory(Path.Combine(AppDataPath, ExePath));
+                    Directory.CreateDirectory(Path.Combine(AppDataPath, InstallFolder));
                 }
                 Task.Run(() =>
                 {
                     try
                     {
                         Computer local = new Computer();
-                        local.FileSystem.CopyDirectory(sourceDirInfo.FullName, Path.Combine(AppDataPath, ExePath), overwrite: true);
+                        local.FileSystem.CopyDirectory(sourceDirInfo.FullName, Path.Combine(AppDataPath, InstallFolder), overwrite: true);
                         Process.Start(FilePath);
                     }
                     catch (Exception ex)
