@@ -342,7 +342,7 @@ namespace MeasurementData
 
 
                 measurementFile.BeginReadMeasurementData(headerUnfiltered);
-                while (framesRead < ((headerUnfiltered.dataSize / 4) / channelCount))
+                while (framesRead < dataSizePerChannel)
                 {
                     // A short read ends the loop early and keeps whatever samples were already
                     // stored.
@@ -396,7 +396,7 @@ namespace MeasurementData
 
                 measurementFile.BeginReadMeasurementData(headerFiltered);
                 framesRead = 0;
-                while (framesRead < ((headerFiltered.dataSize / 4) / channelCount))
+                while (framesRead < dataSizePerChannel)
                 {
                     if (!measurementFile.ReadMeasurementData(rawData, 0, sizeof(int) * channelCount)) break;
 

@@ -302,7 +302,7 @@ namespace MeasurementData
                 max_data_packets = header.dataSize / 4 / cuff_count;
                 measurementFile.BeginReadMeasurementData(header);
                 int sampling_interval = 1;
-                for (int packet = 0; packet < header.dataSize / 4 / cuff_count; packet += sampling_interval)
+                for (int packet = 0; packet < max_data_packets; packet += sampling_interval)
                 {
                     if (measurementFile.ReadMeasurementData(buf, 0, 4 * cuff_count) == false)
                     {
@@ -357,7 +357,7 @@ namespace MeasurementData
                 }
 
                 measurementFile.BeginReadMeasurementData(header);
-                for (int packet = 0; packet < header.dataSize / 4 / cuff_count; packet += sampling_interval)
+                for (int packet = 0; packet < max_data_packets; packet += sampling_interval)
                 {
                     if (measurementFile.ReadMeasurementData(buf, 0, 4 * cuff_count) == false)
                     {
