@@ -469,12 +469,12 @@ namespace WPFPrintLibrary
 		/// </summary>
 		private double[] GetOffsets(double[] dimensions, double maxHeight)
 		{
-			double specialH = dimensions[12];
-			double maxHeightNew = maxHeight - specialH;
-			double sumOfFirstSpecial = dimensions.Take(6).Sum();
-			double sumOfSecondSpecial = dimensions.Skip(6).Take(6).Sum();
-			double firstDeltaOffset = (maxHeightNew - sumOfFirstSpecial) / 6;
-			double secondDeltaOffset = (maxHeightNew - sumOfSecondSpecial) / 6;
+			double rhythmStripHeight = dimensions[12];
+			double maxHeightNew = maxHeight - rhythmStripHeight;
+			double sumOfFirstColumn = dimensions.Take(6).Sum();
+			double sumOfSecondColumn = dimensions.Skip(6).Take(6).Sum();
+			double firstDeltaOffset = (maxHeightNew - sumOfFirstColumn) / 6;
+			double secondDeltaOffset = (maxHeightNew - sumOfSecondColumn) / 6;
 
 			double[] offsets = new double[13];
 			for (int i = 0; i < 6; i++)
@@ -485,7 +485,7 @@ namespace WPFPrintLibrary
 			{
 				offsets[i + 6] = SumDimensions(dimensions, i, 6) + secondDeltaOffset * i + dimensions[i + 6] * 0.5;
 			}
-			offsets[12] = maxHeightNew + specialH * 0.5;
+			offsets[12] = maxHeightNew + rhythmStripHeight * 0.5;
 
 
 			return offsets;
@@ -589,9 +589,9 @@ namespace WPFPrintLibrary
 				points.Add(new Point(X, Y));
 				i += 5;
 			}
-			List<Point> soPoints = new List<Point>();
-			// The pulse points are in local coordinates; pathSo's Canvas placement positions them.
-			InsertSampleSignal(soPoints, firstPointX + TextSpace, 0, sensitivity, false);
+			List<Point> pulsePoints = new List<Point>();
+			// The pulse points are in local coordinates; pathPulse's Canvas placement positions them.
+			InsertSampleSignal(pulsePoints, firstPointX + TextSpace, 0, sensitivity, false);
 
 			double minPoint = points.Select(e => e.Y).Min();
 			// Shifts the lowest point to delta, so the trace fills delta to delta + range inside
@@ -619,14 +619,14 @@ namespace WPFPrintLibrary
 				GeometryGroup pulseGeometry = new GeometryGroup();
 
 
-				foreach (Point p in soPoints)
+				foreach (Point p in pulsePoints)
 				{
-					if (p == soPoints.Last())
+					if (p == pulsePoints.Last())
 					{
 						break;
 					}
 					pulseGeometry.Children.Add(
-						new LineGeometry(p, soPoints[soPoints.IndexOf(p) + 1])
+						new LineGeometry(p, pulsePoints[pulsePoints.IndexOf(p) + 1])
 						);
 				}
 
@@ -647,13 +647,13 @@ namespace WPFPrintLibrary
 
 
 
-				System.Windows.Shapes.Path pathSo = new System.Windows.Shapes.Path() { Data = pulseGeometry, Stroke = BlackGrey, StrokeThickness = ecgLineWidth };
+				System.Windows.Shapes.Path pathPulse = new System.Windows.Shapes.Path() { Data = pulseGeometry, Stroke = BlackGrey, StrokeThickness = ecgLineWidth };
 				// The pulse spans FromMillimeterToPixel(sensitivity) vertically, so subtracting
 				// half of it centres the pulse on the row.
-				SetTop(pathSo, startY - ConversionHelper.FromMillimeterToPixel(sensitivity) * 0.5);
-				SetLeft(pathSo, firstPointX + TextSpace);
-				pathSo.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-				DataCanvas.Children.Add(pathSo);
+				SetTop(pathPulse, startY - ConversionHelper.FromMillimeterToPixel(sensitivity) * 0.5);
+				SetLeft(pathPulse, firstPointX + TextSpace);
+				pathPulse.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+				DataCanvas.Children.Add(pathPulse);
 
 			}
 
@@ -693,7 +693,7 @@ namespace WPFPrintLibrary
 		/// </summary>
 		public void InsertSampleSignal(List<Point> points, double startX, double startY, double sensitivity, bool inverse = false)
 		{
-			List<Point> soPoints = new List<Point> {
+			List<Point> pulsePoints = new List<Point> {
 			new Point(0, 0+ConversionHelper.FromMillimeterToPixel(sensitivity)),
 			new Point(ConversionHelper.FromMillimeterToPixel(1), 0+ConversionHelper.FromMillimeterToPixel(sensitivity)),
 			new Point(ConversionHelper.FromMillimeterToPixel(1), 0),
@@ -701,7 +701,7 @@ namespace WPFPrintLibrary
 			new Point(ConversionHelper.FromMillimeterToPixel(4), 0+ConversionHelper.FromMillimeterToPixel(sensitivity)),
 			new Point(ConversionHelper.FromMillimeterToPixel(5), 0+ConversionHelper.FromMillimeterToPixel(sensitivity)),
 		};
-			points.InsertRange(0, soPoints);
+			points.InsertRange(0, pulsePoints);
 		}
 	}
 }
